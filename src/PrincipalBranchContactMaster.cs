@@ -1,0 +1,158 @@
+using System.Data;
+using Bralerio.Shared;
+using Bralerio.Shared.DataAccess;
+using Bralerio.Shared.Report;
+using Bralerio.Shared.VMGold.MF;
+
+using Bralerio.AppServices.DataAccess.IDAL.VMGold;
+
+
+
+
+namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
+{
+    public class PrincipalBranchContactMaster : IDEMasterDetailDALExtended, IDEMasterDetailDAL
+    {
+        #region Privates
+        DataLib dataLibrary = null;
+        ProcessParameters param = null;
+        #endregion
+        #region Constructor
+        public PrincipalBranchContactMaster(DataLib dataLib)
+        {
+            dataLibrary = dataLib;
+        }
+        #endregion
+
+
+        #region Publics
+        public bool ValidateMasterDetail(System.Data.DataRow principalBrokerRow)
+        {
+            MasterDetailValidate masterValidate = null;
+
+            try
+            {
+
+                masterValidate = new MasterDetailValidate(dataLibrary);
+                return masterValidate.CheckUniqueValidation(principalBrokerRow, MFDEMasterDetail.PrincipalBranchContact);
+
+            }
+            catch
+            {
+                throw;
+            }
+            finally
+            {
+                masterValidate = null;
+            }
+        }
+
+        public DataTable GetMasterKeyData(string sortColumn)
+        {
+            DataTable dt = null ;
+            try
+            {
+                return dt;
+                
+            }
+            catch
+            {
+                throw;
+            }
+            finally
+            {
+            }
+        }
+
+        public bool DeleteMasterDetail(object branID)
+        {
+            PrincipalBrokerBranchContact princiPalBroker = null;
+            try
+            {
+                princiPalBroker = new PrincipalBrokerBranchContact(dataLibrary);
+                return princiPalBroker.DeleteMasterDetail(branID);
+            }
+            catch
+            {
+                throw;
+            }
+            finally
+            {
+               princiPalBroker  = null;
+            }
+        }
+
+        public DataSet GetDetailData(object processParameters)
+        {
+            DataSet data = null;
+            PrincipalBrokerBranchContact princiPalBroker = null;
+            try
+            {
+                param = (ProcessParameters)processParameters;
+                princiPalBroker = new PrincipalBrokerBranchContact(dataLibrary);
+                data = princiPalBroker.GetDetailData(param);
+                return data;
+            }
+            catch
+            {
+                throw;
+            }
+            finally
+            {
+                princiPalBroker = null;
+            }
+        }
+
+        public DataRow GetMasterRow(object processParameters)
+        {
+            PrincipalBrokerBranchContact princiPalBroker = null;
+            DataRow drData = null;
+            try
+            {
+                param = (ProcessParameters)processParameters;
+                princiPalBroker = new PrincipalBrokerBranchContact(dataLibrary);
+                drData = princiPalBroker.GetMasterRow(param);
+                
+                return drData;
+            }
+            catch
+            {
+                throw;
+            }
+            finally
+            {
+                
+                princiPalBroker = null;
+            }
+        }
+
+        public DataSet GetLookUpViewData(DBParameters parameters)
+        {
+
+            return null;
+        }
+
+
+        public bool SaveMasterDetail(DataRow currentRow, DataSet principalDetailData)
+        {
+            PrincipalBrokerBranchContact princiPalBroker = null;
+            try
+            {
+                princiPalBroker = new PrincipalBrokerBranchContact(dataLibrary);
+                return princiPalBroker.SaveMasterDetail(currentRow, principalDetailData);
+            }
+            catch
+            {
+                throw;
+            }
+            finally
+            {
+                princiPalBroker = null;
+            }
+        }
+
+        #endregion
+
+
+    }
+}
