@@ -3,14 +3,9 @@ using System.Data;
 using System.Data.SqlClient;
 
 using Bralerio.AppServices.DataAccess.IDAL.VMGold;
-using Bralerio.AppServices.DataAccess.IDAL.VMGold.MF;
 using Bralerio.Shared.DataAccess;
-using Bralerio.Shared.CommonLibrary;
-using Bralerio.Shared.VMGold.MF.Common;
-using Bralerio.Shared.VMGold.Common;
 using Bralerio.Shared;
 using Bralerio.Shared.VMGold.MF;
-using Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF.CommonLib;
 
 namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 {

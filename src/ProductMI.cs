@@ -4,7 +4,6 @@ using System.Configuration;
 using System.Data.SqlClient;
 using System.IO;
 using Bralerio.Shared.VMGold;
-using Bralerio.Shared.VMGold.MF.Common;
 
 
 namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF

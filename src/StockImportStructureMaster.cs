@@ -4,8 +4,6 @@ using Bralerio.AppServices.DataAccess.IDAL.VMGold;
 using Bralerio.Shared;
 using Bralerio.Shared.DataAccess;
 using Bralerio.AppServices.Exception;
-using Bralerio.Shared.CommonLibrary;
-using Bralerio.Shared.Report.CommonLibrary;
 using Bralerio.Shared.VMGold.MF;
 using SqlDbType = System.Data.SqlDbType;
 using Bralerio.Shared.VMGold;

@@ -6,8 +6,6 @@ using Bralerio.Shared.DataAccess;
 using SqlDbType = System.Data.SqlDbType;
 using Bralerio.Shared.VMGold;
 using Bralerio.Shared.VMGold.MF;
-using Bralerio.Shared.CommonLibrary;
-using Bralerio.Shared.Report.CommonLibrary;
 
 namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 {

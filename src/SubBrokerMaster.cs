@@ -1,8 +1,6 @@
 using System;
 using System.Data;
-using Bralerio.Shared.Report.CommonLibrary;
 using Bralerio.AppServices.DataAccess.IDAL.VMGold;
-using Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF.CommonLib;
 using Bralerio.Shared.VMGold.MF;
 
 namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF

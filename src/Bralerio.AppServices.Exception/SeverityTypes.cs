@@ -1,0 +1,8 @@
+namespace Bralerio.AppServices.Exception
+{
+    public enum SeverityTypes
+    {
+        Error = 0,
+        Severe = 1
+    }
+}
