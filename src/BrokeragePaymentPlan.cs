@@ -276,6 +276,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             {
                 #region MasterSave
 
+                oCon = dataLibrary.GetConnection();
+                trans = oCon.BeginTransaction();
                 if (dsBrokPaymPlan.Tables[0].Rows.Count > 0)
                 {
                     strStoreProc = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spBrokPlanMastSave";
@@ -291,8 +293,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     dbParameters[2].Value = dsBrokPaymPlan.Tables[0].Rows[0]["PeriTo"];
                     dbParameters[3].Value = dsBrokPaymPlan.Tables[0].Rows[0]["PayMode"];
 
-                    oCon = dataLibrary.GetConnection();
-                    trans = oCon.BeginTransaction();
 
                     blnSaved = Convert.ToBoolean(dataLibrary.ExecuteNonQuery(trans, CommandType.StoredProcedure, strStoreProc, dbParameters));
                     intMaInID = Convert.ToInt32(dbParameters[0].Value);
