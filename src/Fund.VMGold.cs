@@ -141,8 +141,9 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 protectedFundData = funddetailData.Tables["ProtectedFundData"];
                 entryLoadData = funddetailData.Tables["EntryLoadData"];
                 exitLoad = funddetailData.Tables["ExitLoadData"];
-                dateTransaction = funddetailData.Tables["DateTransaction"];
+                dateTransaction = funddetailData.Tables["TransactionDateData"];
 
+                SaveFunddetail(fundID, fundRow, trans);
                 SaveEntryLoad(fundID, entryLoadData, trans);
                 SaveExitLoad(fundID, exitLoad, trans);
                 SaveTransactionDate(fundID, dateTransaction, trans);

@@ -433,7 +433,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 	
 				dataLibrary.ExecuteNonQuery(CommandType.StoredProcedure,sSqlToExec,paramList); 
 				ValidationResult=Convert.ToInt16(paramList[4].Value);	
-				transDate=Convert.ToDateTime(paramList[5].Value);
+				transDate=Convert.ToDateTime(Bralerio.Shared.DBLibrary.IsNull(paramList[5].Value,typeof(DateTime)));
 
 
 				retVal[0]=ValidationResult;
