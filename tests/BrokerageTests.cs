@@ -11,14 +11,6 @@ namespace SQLServerDAL.Tests
     {
         private static readonly DateTime From = new DateTime(2026, 1, 1), To = new DateTime(2026, 1, 31);
 
-        private static DBParameters Params(params object[] pairs)
-        {
-            DBParameters parameters = new DBParameters();
-            for (int i = 0; i < pairs.Length; i += 2)
-                parameters.Add((string)pairs[i], pairs[i + 1]);
-            return parameters;
-        }
-
         private static void AssertAllInTransactionThenCommit(StandInDb db)
         {
             var calls = db.Connection.Calls;
@@ -77,7 +69,7 @@ namespace SQLServerDAL.Tests
             db.Connection.Answer("spGetBrokPaymentPlan_new", StandInDb.Table("SaleChanID", 3), StandInDb.Table("A", 1), StandInDb.Table("TDS", 10m), StandInDb.Table("Count", 1));
             BrokeragePaymentPlanMaster master = new BrokeragePaymentPlanMaster(db.DataLib);
 
-            DataSet set = master.GetDetailData(Params("Value", "CreatePlan", "Type", "New", "TranPeriodFrom", From, "TranPeriodTo", To, "currentPage", 1, "pageSize", 20, "isPaging", 1, "OrderBy", "", "whereCondition", ""));
+            DataSet set = master.GetDetailData(StandInDb.Params("Value", "CreatePlan", "Type", "New", "TranPeriodFrom", From, "TranPeriodTo", To, "currentPage", 1, "pageSize", 20, "isPaging", 1, "OrderBy", "", "whereCondition", ""));
             Assert.True(master.DeleteMasterDetail(9));
 
             Assert.Equal(new[] { "dtGridData", "dtGetData", "dtCalcTDS", "dtRecordCount" }, new[] { set.Tables[0].TableName, set.Tables[1].TableName, set.Tables[2].TableName, set.Tables[3].TableName });
@@ -101,7 +93,7 @@ namespace SQLServerDAL.Tests
             StandInDb db = new StandInDb();
             db.Connection.Answer(call.Split(' ')[0], StandInDb.Table("A", 1));
 
-            DataSet set = new BrokeragePaymentPlanMaster(db.DataLib).GetDetailData(Params("Value", value, "PlanID", 9, "currentPage", 1, "pageSize", 20,
+            DataSet set = new BrokeragePaymentPlanMaster(db.DataLib).GetDetailData(StandInDb.Params("Value", value, "PlanID", 9, "currentPage", 1, "pageSize", 20,
                 "VoucherNo", "V'1", "IFAID", "IFA7", "PeriFrom", From, "PeriTo", To, "SaleChanID", 3, "BrokPaymPlanDetaID", 12, "TranPeriodFrom", From, "TranPeriodTo", To, "IsAddMode", 1));
 
             Assert.EndsWith(call, Assert.Single(db.Connection.Calls).Text);
@@ -165,7 +157,7 @@ namespace SQLServerDAL.Tests
             StandInDb db = new StandInDb();
             db.Connection.Answer(call.Split(' ')[0], StandInDb.Table("A", 1));
 
-            DataSet set = new BrokeragePayableProcessMaster(db.DataLib).GetDetailData(Params("RepoType", repoType, "IsBrokCateEligible", cateElig, "IsPayaProcPending", pending, "IsBrokPayAMC", amc,
+            DataSet set = new BrokeragePayableProcessMaster(db.DataLib).GetDetailData(StandInDb.Params("RepoType", repoType, "IsBrokCateEligible", cateElig, "IsPayaProcPending", pending, "IsBrokPayAMC", amc,
                 "DistID", distID, "AMCID", 21, "TranPeriodFrom", From, "TranPeriodTo", To, "RMID", 6, "RMSalechanid", 6, "SalechanID", 3, "SBSalechanId", 3));
 
             Assert.EndsWith(call, Assert.Single(db.Connection.Calls).Text);
@@ -179,8 +171,8 @@ namespace SQLServerDAL.Tests
             StandInDb db = new StandInDb();
             db.Connection.Output("spDeleBrokPayaProcess", "@IsRecoDeleted", true);
 
-            Assert.True(new BrokeragePayableProcessMaster(db.DataLib).DeleteMasterDetail(Params("PeriodFrom", From, "PeriodTo", To, "AMCIDList", "21,22", "DistID", 8)));
-            Assert.False(new BrokeragePayableProcessMaster(new StandInDb().DataLib).DeleteMasterDetail(Params("PeriodFrom", From, "PeriodTo", To, "AMCIDList", "21", "DistID", 0)));
+            Assert.True(new BrokeragePayableProcessMaster(db.DataLib).DeleteMasterDetail(StandInDb.Params("PeriodFrom", From, "PeriodTo", To, "AMCIDList", "21,22", "DistID", 8)));
+            Assert.False(new BrokeragePayableProcessMaster(new StandInDb().DataLib).DeleteMasterDetail(StandInDb.Params("PeriodFrom", From, "PeriodTo", To, "AMCIDList", "21", "DistID", 0)));
 
             var call = Assert.Single(db.Connection.Calls);
             Assert.Equal(new object[] { "01/Jan/2026", "31/Jan/2026", "21,22", 8 }, new[] { call["@PeriFrom"], call["@PeriTo"], call["@AMCIDs"], call["@DistiD"] });
@@ -239,8 +231,8 @@ namespace SQLServerDAL.Tests
             db.Connection.Answer("spGetBrokPabyStatementDeta", StandInDb.Table("SaleChanID", 3));
             BrokeragePayableStatementMaster master = new BrokeragePayableStatementMaster(db.DataLib);
 
-            DataSet summary = master.GetDetailData(Params("CallFrom", "UpfrStat", "CyclDate", "31/01/2026", "PeriFrom", "01/01/2026", "PeriTo", "31/01/2026", "Where", "AMCID=21"));
-            DataSet detail = master.GetDetailData(Params("TranPeriodFrom", From, "TranPeriodTo", To, "BrokTypeID", 2, "FilterCondi", "SaleChanID=3"));
+            DataSet summary = master.GetDetailData(StandInDb.Params("CallFrom", "UpfrStat", "CyclDate", "31/01/2026", "PeriFrom", "01/01/2026", "PeriTo", "31/01/2026", "Where", "AMCID=21"));
+            DataSet detail = master.GetDetailData(StandInDb.Params("TranPeriodFrom", From, "TranPeriodTo", To, "BrokTypeID", 2, "FilterCondi", "SaleChanID=3"));
 
             Assert.Equal(2, summary.Tables.Count);
             var calls = db.Connection.Calls;
@@ -257,7 +249,7 @@ namespace SQLServerDAL.Tests
             StandInDb db = new StandInDb();
             db.Connection.Answer("spGetBrokOutstandingData", StandInDb.Table("Outstanding", 500m));
 
-            DataSet set = new BrokerageOutstandingMaster(db.DataLib).GetDetailData(Params("TranPeriodFrom", From, "TranPeriodTo", To, "DistID", 8, "AMCID", 21, "RegiID", 2, "pageSize", 20, "currentPage", 1, "IsExcel", 0));
+            DataSet set = new BrokerageOutstandingMaster(db.DataLib).GetDetailData(StandInDb.Params("TranPeriodFrom", From, "TranPeriodTo", To, "DistID", 8, "AMCID", 21, "RegiID", 2, "pageSize", 20, "currentPage", 1, "IsExcel", 0));
 
             Assert.Equal(500m, set.Tables[0].Rows[0]["Outstanding"]);
             Assert.Equal("EXECUTE VMGoldApp.dbo.spGetBrokOutstandingData 20,1,'',2,21,8,'01/Jan/2026','31/Jan/2026',0", Assert.Single(db.Connection.Calls).Text);
@@ -296,7 +288,7 @@ namespace SQLServerDAL.Tests
             StandInDb db = new StandInDb();
             db.Connection.Answer("spBrokRectificationDetailGetRow", StandInDb.Table("BrokTranID", 101));
 
-            DataSet set = new BrokerageRectificationMaster(db.DataLib).GetDetailData(Params("BrokPeriodFrom", From, "BrokPeriodTo", new DateTime(2026, 2, 10), "MembID", 11));
+            DataSet set = new BrokerageRectificationMaster(db.DataLib).GetDetailData(StandInDb.Params("BrokPeriodFrom", From, "BrokPeriodTo", new DateTime(2026, 2, 10), "MembID", 11));
 
             Assert.Equal("BrokerageRectificationData", set.Tables[0].TableName);
             Assert.Equal(101, set.Tables[0].Rows[0]["BrokTranID"]);

@@ -11,14 +11,6 @@ namespace SQLServerDAL.Tests
     {
         private static readonly DateTime From = new DateTime(2026, 4, 1), To = new DateTime(2026, 9, 30);
 
-        private static DBParameters Params(params object[] nameValues)
-        {
-            DBParameters parameters = new DBParameters();
-            for (int i = 0; i < nameValues.Length; i += 2)
-                parameters.Add((string)nameValues[i], nameValues[i + 1]);
-            return parameters;
-        }
-
         /// <summary>The calls made, by name, each in the transaction (COMMIT and ROLLBACK included).</summary>
         private static void AssertCallsInTransaction(StandInDb db, params string[] names)
         {
@@ -55,22 +47,22 @@ namespace SQLServerDAL.Tests
 
             master.GetMasterKeyData("Name");
             Assert.Equal(2, master.GetMasterRow(3)["AMCID"]);
-            DataSet structure = master.GetDetailData(Params("Value", "GetStructData", "structID", 3));
+            DataSet structure = master.GetDetailData(StandInDb.Params("Value", "GetStructData", "structID", 3));
             Assert.Equal(new[] { "UMBrokStruMast", "UMBrokStruRateMast", "UMBrokRateScheMapp", "UMBrokStruTranTypeMapp", "UMBrokStruARNMapp" },
                 new[] { structure.Tables[0].TableName, structure.Tables[1].TableName, structure.Tables[2].TableName, structure.Tables[3].TableName, structure.Tables[4].TableName });
-            master.GetDetailData(Params(new object[] { "Value", "GetBrokStructListView" }.Concat(page).ToArray()));
-            master.GetDetailData(Params(new object[] { "Value", "GetSubBrokToSendStruct" }.Concat(page).ToArray()));
-            master.GetDetailData(Params("Value", "GetSubBrokDeta", "PeriFrom", From, "WhereCondition", ""));
-            master.GetDetailData(Params("Value", "GetStrucDetaForRateCard", "structID", 3));
-            master.GetDetailData(Params("Value", "GetPayaRate", "PeriFrom", From, "PeriTo", To, "AMCID", 2, "Category", 1, "FundCate", 4, "SaleChanID", 5, "RateFor", "U", "FundOrClassID", 21));
-            master.GetDetailData(Params("Value", "ValidateData", "TransFrom", From, "TransTo", To, "AMCID", 2, "DistID", "7", "FundID", "21,22", "IsFundID", 1, "StruBy", 1, "IsAdditional", 0,
+            master.GetDetailData(StandInDb.Params(new object[] { "Value", "GetBrokStructListView" }.Concat(page).ToArray()));
+            master.GetDetailData(StandInDb.Params(new object[] { "Value", "GetSubBrokToSendStruct" }.Concat(page).ToArray()));
+            master.GetDetailData(StandInDb.Params("Value", "GetSubBrokDeta", "PeriFrom", From, "WhereCondition", ""));
+            master.GetDetailData(StandInDb.Params("Value", "GetStrucDetaForRateCard", "structID", 3));
+            master.GetDetailData(StandInDb.Params("Value", "GetPayaRate", "PeriFrom", From, "PeriTo", To, "AMCID", 2, "Category", 1, "FundCate", 4, "SaleChanID", 5, "RateFor", "U", "FundOrClassID", 21));
+            master.GetDetailData(StandInDb.Params("Value", "ValidateData", "TransFrom", From, "TransTo", To, "AMCID", 2, "DistID", "7", "FundID", "21,22", "IsFundID", 1, "StruBy", 1, "IsAdditional", 0,
                 "TranAmouFrom", 0m, "TranAmouTo", 500000m, "TranType", "1"));
-            DataSet upfront = master.GetDetailData(Params(new object[] { "Value", "GetBrokUpfrontRecoReport", "TransFrom", From, "TransTo", To }.Concat(page).ToArray()));
-            DataSet trail = master.GetDetailData(Params(new object[] { "Value", "GetBrokTrailRecoReport", "TransFrom", From, "TransTo", To, "OnBasis", 1 }.Concat(page).ToArray()));
+            DataSet upfront = master.GetDetailData(StandInDb.Params(new object[] { "Value", "GetBrokUpfrontRecoReport", "TransFrom", From, "TransTo", To }.Concat(page).ToArray()));
+            DataSet trail = master.GetDetailData(StandInDb.Params(new object[] { "Value", "GetBrokTrailRecoReport", "TransFrom", From, "TransTo", To, "OnBasis", 1 }.Concat(page).ToArray()));
             Assert.Equal(new[] { "dtUpfrontOutstandingData", "dtRecordCount", "dtTrailOutstandingData", "dtRecordCount" },
                 new[] { upfront.Tables[0].TableName, upfront.Tables[1].TableName, trail.Tables[0].TableName, trail.Tables[1].TableName });
-            master.GetDetailData(Params("Value", "GetBrokUpfrOutstandingPeriod"));
-            master.GetDetailData(Params("Value", "GetBrokTraiOutstandingPeriod"));
+            master.GetDetailData(StandInDb.Params("Value", "GetBrokUpfrOutstandingPeriod"));
+            master.GetDetailData(StandInDb.Params("Value", "GetBrokTraiOutstandingPeriod"));
 
             Assert.Equal(new[]
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using Bralerio.Shared;
 using Bralerio.Shared.DataAccess;
 using SqlServerStandIn;
 
@@ -52,6 +53,15 @@ namespace SQLServerDAL.Tests
                 set.Tables.Add(table);
             }
             return set;
+        }
+
+        /// <summary>DBParameters from name, value pairs.</summary>
+        public static DBParameters Params(params object[] nameValues)
+        {
+            DBParameters parameters = new DBParameters();
+            for (int i = 0; i < nameValues.Length; i += 2)
+                parameters.Add((string)nameValues[i], nameValues[i + 1]);
+            return parameters;
         }
 
         public string[] CallNames()
