@@ -41,7 +41,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             DataTable dt = null;
             string paramFieldList = "'" +
                 (orderByColumn.Trim() != "" ?
-                "orderByColumn" : "") +
+                "[" + orderByColumn.Replace("]", "]]").Replace("'", "''") + "]" : "") +
                 "'";
 
             //Get the key rows in the data table

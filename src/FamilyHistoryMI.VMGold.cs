@@ -36,6 +36,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                 dataLib.ExecuteNonQuery(trans, CommandType.Text, query);
                 trans.Commit();
+                isSuccess = true;
                 return isSuccess;
             }
             catch 

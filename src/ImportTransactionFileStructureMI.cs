@@ -40,7 +40,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         {
             DataTable ImportTransactionFileStruct = null;
             string SqlSelect = "";
-            string sortColumn = "'" + (orderByColumn.Trim() != "" ? "orderByColumn" : "") + "'";
+            string sortColumn = "'" + (orderByColumn.Trim() != "" ? "[" + orderByColumn.Replace("]", "]]").Replace("'", "''") + "]" : "") + "'";
 
             try
             {

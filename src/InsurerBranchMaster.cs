@@ -29,7 +29,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
         public System.Data.DataSet GetDetailData(object primaryKey)
         {
-            throw new System.Exception("The method or operation is not implemented.");
+            InsurerBranchMI objInsuBranMI = new InsurerBranchMI(dataLibrary);
+            return objInsuBranMI.GetDetailData(primaryKey);
         }
 
         public System.Data.DataTable GetMasterKeyData(string sortColumn)
@@ -161,7 +162,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                 defaultStatus = Convert.ToBoolean(branchRow["IsDefault"]);
 
-                branID = Convert.ToInt32(branchRow["BranID"]);
+                branID = Convert.ToInt32(branchRow["BranID"] == DBNull.Value ? 0 : branchRow["BranID"]);
 
                 if (defaultStatus)
                 {

@@ -123,6 +123,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 SaveProductRiderMapp(productID, productData.Tables["Riders"], trans);
                 SaveProductFundMapp(productID, productData.Tables["Funds"], trans);
                 SaveProductGroupNameMapp(productID, productData.Tables["ProductGroup"], trans);
+                SaveAdditionalInfo(productID, productData.Tables["AdditionalInfo"], trans);
                 if (productData.Tables["Broucher"].Rows.Count > 0)
                     SaveProductBroucher(productID, productData.Tables["Broucher"], trans);
 
@@ -644,22 +645,22 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 trans = connection.BeginTransaction();
 
                 strSql = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spProductPremLimiDelete " + Convert.ToInt32(prodID);
-                dataLibrary.ExecuteNonQuery(trans, CommandType.StoredProcedure, strSql);
+                dataLibrary.ExecuteNonQuery(trans, CommandType.Text, strSql);
 
                 strSql = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spProductRiderMappDelete " + Convert.ToInt32(prodID);
-                dataLibrary.ExecuteNonQuery(trans, CommandType.StoredProcedure, strSql);
+                dataLibrary.ExecuteNonQuery(trans, CommandType.Text, strSql);
 
                 strSql = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spProductFundMappDelete " + Convert.ToInt32(prodID);
-                dataLibrary.ExecuteNonQuery(trans, CommandType.StoredProcedure, strSql);
+                dataLibrary.ExecuteNonQuery(trans, CommandType.Text, strSql);
 
                 strSql = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spProductFeatDelete " + Convert.ToInt32(prodID);
-                dataLibrary.ExecuteNonQuery(trans, CommandType.StoredProcedure, strSql);
+                dataLibrary.ExecuteNonQuery(trans, CommandType.Text, strSql);
 
                 strSql = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spProductExtraParameterDelete " + Convert.ToInt32(prodID);
-                dataLibrary.ExecuteNonQuery(trans, CommandType.StoredProcedure, strSql);
+                dataLibrary.ExecuteNonQuery(trans, CommandType.Text, strSql);
 
                 strSql = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spProductDelete " + Convert.ToInt32(prodID);
-                dataLibrary.ExecuteNonQuery(trans, CommandType.StoredProcedure, strSql);
+                dataLibrary.ExecuteNonQuery(trans, CommandType.Text, strSql);
 
                 trans.Commit();
                 blnSuccess = true;
