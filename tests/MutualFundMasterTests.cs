@@ -12,14 +12,6 @@ namespace SQLServerDAL.Tests
     {
         private const byte Original = (byte)RowStatus.Original, New = (byte)RowStatus.New, Deleted = (byte)RowStatus.Deleted;
 
-        private static DBParameters Parameters(params object[] nameValues)
-        {
-            DBParameters parameters = new DBParameters();
-            for (int i = 0; i < nameValues.Length; i += 2)
-                parameters.Add((string)nameValues[i], nameValues[i + 1]);
-            return parameters;
-        }
-
         private static DataTable Loads(string idColumn, string loadColumn, params object[] idStatus)
         {
             string columns = idColumn + ",TranType,WithEffeFrom,DuraFrom,DuraTo,AmouFrom,AmouTo," + loadColumn + ",DuraUnit,RowStatus";
@@ -59,7 +51,7 @@ namespace SQLServerDAL.Tests
         {
             StandInDb db = new StandInDb();
             db.Connection.Output("spValidateSIPDelete", "@count", 2);
-            DBParameters plan = Parameters("SIPID", 7, "FundID", 21, "FolioNo", "F-9", "MembID", 11);
+            DBParameters plan = StandInDb.Params("SIPID", 7, "FundID", 21, "FolioNo", "F-9", "MembID", 11);
 
             var error = Assert.Throws<Bralerio.AppServices.Exception.Exception>(() => new SIPMaster(db.DataLib).DeleteMasterDetail(plan));
 
@@ -81,7 +73,7 @@ namespace SQLServerDAL.Tests
             DataTable[] sets = Array.ConvertAll(new[] { "M", "F", "O", "D", "A" }, name => StandInDb.Table(name, 1));
             db.Connection.Answer("spSIPGetLookUp", sets);
 
-            DataSet lookUp = new SIPMaster(db.DataLib).GetLookUpViewData(Parameters("Member", "O'Neil", "FundID", 21));
+            DataSet lookUp = new SIPMaster(db.DataLib).GetLookUpViewData(StandInDb.Params("Member", "O'Neil", "FundID", 21));
 
             Assert.Equal(new[] { "MemberData", "FundData", "FolioData", "DateData", "AMCData" }, Array.ConvertAll(new[] { 0, 1, 2, 3, 4 }, i => lookUp.Tables[i].TableName));
             Assert.EndsWith("spSIPGetLookUp  ' O''Neil ' ,21", db.Connection.Calls[0].Text);
@@ -268,9 +260,9 @@ namespace SQLServerDAL.Tests
             db.Connection.Answer("spGetSubBrokLogiDeta", StandInDb.Table("SaleChanID,UserName", 5, "asha@x.in"));
             SubBrokLoginManagMast master = new SubBrokLoginManagMast(db.DataLib);
 
-            DataSet page = master.GetDetailData(Parameters("Value", "SubBrokLogiMana", "currentPage", 2, "pageSize", 20, "whereCondition", "ChanName = 'A'", "OrderBy", "ChanName"));
-            master.GetDetailData(Parameters("Value", "GetSBLoginInfo", "SaleChanIDs", "5,6"));
-            master.GetDetailData(Parameters("Value", "ValidateData", "SaleChanIDs", "5"));
+            DataSet page = master.GetDetailData(StandInDb.Params("Value", "SubBrokLogiMana", "currentPage", 2, "pageSize", 20, "whereCondition", "ChanName = 'A'", "OrderBy", "ChanName"));
+            master.GetDetailData(StandInDb.Params("Value", "GetSBLoginInfo", "SaleChanIDs", "5,6"));
+            master.GetDetailData(StandInDb.Params("Value", "ValidateData", "SaleChanIDs", "5"));
 
             Assert.Equal("asha@x.in", page.Tables[0].Rows[0]["UserName"]);
             Assert.Equal(new[] { "spGetSubBrokLogiDeta", "spGetSBLoginInfo", "spValidateSBLogin" }, db.CallNames());
