@@ -70,35 +70,20 @@ namespace Bralerio.Shared.DataAccess
         /// </summary>
         public DataSet ExecuteDataset(IDbTransaction trans, CommandType commandType, string commandText, params IDbDataParameter[] parameters)
         {
-            IDbCommand command = null;
-            IDataReader reader = null;
-            DataSet dataSet = null;
-            try
+            return Execute(trans, commandType, commandText, parameters, delegate(IDbCommand command)
             {
-                command = CreateCommand(trans, commandType, commandText, parameters);
-                dataSet = new DataSet();
-                reader = command.ExecuteReader();
-                while (!reader.IsClosed)
+                DataSet dataSet = new DataSet();
+                using (IDataReader reader = command.ExecuteReader())
                 {
-                    DataTable table = new DataTable(dataSet.Tables.Count == 0 ? "Table" : "Table" + dataSet.Tables.Count);
-                    table.Load(reader);
-                    dataSet.Tables.Add(table);
+                    while (!reader.IsClosed)
+                    {
+                        DataTable table = new DataTable(dataSet.Tables.Count == 0 ? "Table" : "Table" + dataSet.Tables.Count);
+                        table.Load(reader);
+                        dataSet.Tables.Add(table);
+                    }
                 }
                 return dataSet;
-            }
-            catch
-            {
-                throw;
-            }
-            finally
-            {
-                if (reader != null)
-                {
-                    reader.Dispose();
-                }
-                ClearParameters(command);
-                command = null;
-            }
+            });
         }
 
         public int ExecuteNonQuery(CommandType commandType, string commandText, params IDbDataParameter[] parameters)
@@ -108,21 +93,7 @@ namespace Bralerio.Shared.DataAccess
 
         public int ExecuteNonQuery(IDbTransaction trans, CommandType commandType, string commandText, params IDbDataParameter[] parameters)
         {
-            IDbCommand command = null;
-            try
-            {
-                command = CreateCommand(trans, commandType, commandText, parameters);
-                return command.ExecuteNonQuery();
-            }
-            catch
-            {
-                throw;
-            }
-            finally
-            {
-                ClearParameters(command);
-                command = null;
-            }
+            return Execute(trans, commandType, commandText, parameters, delegate(IDbCommand command) { return command.ExecuteNonQuery(); });
         }
 
         public object ExecuteScalar(CommandType commandType, string commandText, params IDbDataParameter[] parameters)
@@ -132,11 +103,20 @@ namespace Bralerio.Shared.DataAccess
 
         public object ExecuteScalar(IDbTransaction trans, CommandType commandType, string commandText, params IDbDataParameter[] parameters)
         {
+            return Execute(trans, commandType, commandText, parameters, delegate(IDbCommand command) { return command.ExecuteScalar(); });
+        }
+
+        /// <summary>
+        /// Runs a command holding the given parameters, then frees them so that the caller can pass the same
+        /// objects to another command.
+        /// </summary>
+        private T Execute<T>(IDbTransaction trans, CommandType commandType, string commandText, IDbDataParameter[] parameters, Func<IDbCommand, T> run)
+        {
             IDbCommand command = null;
             try
             {
                 command = CreateCommand(trans, commandType, commandText, parameters);
-                return command.ExecuteScalar();
+                return run(command);
             }
             catch
             {
@@ -144,7 +124,10 @@ namespace Bralerio.Shared.DataAccess
             }
             finally
             {
-                ClearParameters(command);
+                if (command != null)
+                {
+                    command.Parameters.Clear();
+                }
                 command = null;
             }
         }
@@ -169,17 +152,6 @@ namespace Bralerio.Shared.DataAccess
                 }
             }
             return command;
-        }
-
-        /// <summary>
-        /// Frees the parameters so that the caller can pass the same objects to another command.
-        /// </summary>
-        private void ClearParameters(IDbCommand command)
-        {
-            if (command != null)
-            {
-                command.Parameters.Clear();
-            }
         }
     }
 }
