@@ -19,7 +19,12 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         /// </summary>
         protected Bralerio.Shared.DataAccess.DataLib dataLibrary = null;
 
-        private string name, keyColumn, detailTable, detailKeyColumn;
+        /// <summary>
+        /// Name of the detail table.
+        /// </summary>
+        protected string detailTable;
+
+        private string name, keyColumn, detailKeyColumn;
 
         internal MasterDetailRows(Bralerio.Shared.DataAccess.DataLib dataLib, string name, string keyColumn, string detailTable, string detailKeyColumn)
         {

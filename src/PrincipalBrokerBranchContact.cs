@@ -34,7 +34,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             try
             {
                 dataSet = dataLibrary.ExecuteDataset(CommandType.StoredProcedure, ProcedurePrefix() + "spPrincipalBrokerBranchContactDetailGetRows", GetProcessParameters(processParameters));
-                dataSet.Tables[0].TableName = "branchContactTable";
+                dataSet.Tables[0].TableName = detailTable;
                 return dataSet;
             }
             catch (SqlException) { throw; }

@@ -71,7 +71,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             try
             {
                 dataSet = new DataSet();
-                dataSet.Tables.Add(dataLibrary.GetDataTable("EXECUTE " + ProcedurePrefix() + "spSubBrokerDetailGetRows " + Convert.ToInt32(subBrokerID), "SubBrokerDetail"));
+                dataSet.Tables.Add(dataLibrary.GetDataTable("EXECUTE " + ProcedurePrefix() + "spSubBrokerDetailGetRows " + Convert.ToInt32(subBrokerID), detailTable));
                 return dataSet;
             }
             catch (SqlException) { throw; }
