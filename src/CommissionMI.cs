@@ -251,6 +251,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 paramSave[1].Value = CommissionRow["InsuID"];
                 paramSave[2].Value = Convert.ToDateTime(CommissionRow["wefDate"]).ToString("dd/MMM/yyyy");
                 paramSave[3].Value = Convert.ToDateTime(EndDate).ToString("dd/MMM/yyyy");
+                CommissionRow["EndDate"] = EndDate;
                 paramSave[4].Value = CommissionRow["TermFrom"];
                 paramSave[5].Value = CommissionRow["TermTo"];
                 paramSave[6].Value = CommissionRow["PPTFrom"];

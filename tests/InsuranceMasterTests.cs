@@ -87,6 +87,23 @@ namespace SQLServerDAL.Tests
         }
 
         [Fact]
+        public void CommissionSaveOfARateBeforeTheFirstRecomputesOnlyItsOwnPeriod()
+        {
+            StandInDb db = new StandInDb();
+            db.Connection.Answer("Count", StandInDb.Table("C", 2));
+            db.Connection.Answer("Min", StandInDb.Table("D", new DateTime(2019, 4, 1)));
+            db.Connection.Output("spCommissionSave", "@CommID", 10);
+            DataRow rate = RateRow(DBNull.Value);
+            rate["wefDate"] = new DateTime(2018, 4, 1);
+
+            new CommissionMasterMI(db.DataLib).SaveMasterDetail(rate, StandInDb.Set(("commissionTable", StandInDb.Table("PoliYearFrom,PoliYearTo,CommRate", 1, 100, 5m))));
+
+            Call[] calls = Calls(db, "Select Count(CommId)", "Select (Min(wefDate))", "spCommissionSave", "spCommissionDetaDelete", "spCommissionSaveDeta", "SELECT P.PoliKey", "COMMIT");
+            Assert.Equal("31/Mar/2019", calls[2]["@endDate"]);
+            Assert.Contains("P.CommDate BETWEEN '01/Apr/2018' AND '31/Mar/2019'", calls[5].Text);
+        }
+
+        [Fact]
         public void CommissionSaveRefusesARateNotAfterTheLatestWefDate()
         {
             StandInDb db = new StandInDb();
