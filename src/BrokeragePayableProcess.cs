@@ -248,6 +248,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                             dataLibrary.ExecuteNonQuery(CommandType.StoredProcedure, outParam, parameters);
 
+                            CyclID = 0;
                             if (parameters[2].Value != System.DBNull.Value)
                             {
                                 CyclID = Convert.ToInt32(parameters[2].Value);

@@ -57,7 +57,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             DBParameters dbParameters = (DBParameters)dbParams;
             int intSalesChanID = 0;
 
-            intSalesChanID = Convert.ToInt16(dbParameters["SalesChanID"].Value);
+            intSalesChanID = Convert.ToInt32(dbParameters["SalesChanID"].Value);
 
             string fpTranPeriodFrom = Convert.ToDateTime(dbParameters["TranPeriodFrom"].Value).ToString("dd/MMM/yyyy");
             string fptranPeriodTo = Convert.ToDateTime(dbParameters["TranPeriodTo"].Value).ToString("dd/MMM/yyyy");
@@ -98,7 +98,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     if (strType == "Modify")
                     {
                         #region Modify
-                        int intPlanID = Convert.ToInt16(dbParameters["PlanID"].Value);
+                        int intPlanID = Convert.ToInt32(dbParameters["PlanID"].Value);
                         int currentPage = Convert.ToInt16(dbParameters["currentPage"].Value);
                         int pageSize = Convert.ToInt16(dbParameters["pageSize"].Value);
                         string strWhere = "";
@@ -111,7 +111,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                         }
 
                         dsBrokPlan = new DataSet();
-                        dsBrokPlan = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokPaymPlanforUpdate " + intPlanID + "," + currentPage + "," + pageSize + ",'" + strWhere + "'," + IsExcel + "");
+                        dsBrokPlan = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokPaymPlanforUpdate " + intPlanID + "," + currentPage + "," + pageSize + ",@whereCondition," + IsExcel + "", new SqlParameter("@whereCondition", strWhere));
 
                         if (IsExcel == false)
                         {
@@ -144,7 +144,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                         }
 
                         dsBrokPlan = new DataSet();
-                        dsBrokPlan = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokPaymentPlan_new " + currentPage + "," + pageSize + "," + isPaging + ",'" + whereOrderBy + "','" + strWhere + "', '" + fpTranPeriodFrom + "','" + fptranPeriodTo + "'," + IsExcel + "");
+                        dsBrokPlan = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokPaymentPlan_new " + currentPage + "," + pageSize + "," + isPaging + ",@OrderBy,@whereCondition, '" + fpTranPeriodFrom + "','" + fptranPeriodTo + "'," + IsExcel + "", new SqlParameter("@OrderBy", whereOrderBy), new SqlParameter("@whereCondition", strWhere));
 
                         if (IsExcel == false)
                         {
@@ -172,7 +172,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 else if (dbParameters["Value"].Value.ToString() == "CreateBankExcel")
                 {
                     #region CreatePlanbankexcel
-                    int intPlanID = Convert.ToInt16(dbParameters["PlanID"].Value);
+                    int intPlanID = Convert.ToInt32(dbParameters["PlanID"].Value);
 
                     dsBrokPlan = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGenerateBankFile " + intPlanID + "");
 
@@ -181,7 +181,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 else if (dbParameters["Value"].Value.ToString() == "UpdaPaymDeta")
                 {
                     #region UpdaPaymDeta
-                    int intPlanID = Convert.ToInt16(dbParameters["PlanID"].Value);
+                    int intPlanID = Convert.ToInt32(dbParameters["PlanID"].Value);
 
                     dsBrokPlan = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spUpdaPaymDeta " + intPlanID + "");
 
@@ -190,7 +190,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 else if (dbParameters["Value"].Value.ToString() == "BrokerageVoucher")
                 {
                     #region Broker Age Voucher
-                    int intPlanID = Convert.ToInt16(dbParameters["PlanID"].Value);
+                    int intPlanID = Convert.ToInt32(dbParameters["PlanID"].Value);
                    
                     int currentPage = Convert.ToInt16(dbParameters["currentPage"].Value);
                     int pageSize = Convert.ToInt16(dbParameters["pageSize"].Value);
@@ -203,7 +203,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                         }
                     }
 
-                    dsBrokPlan = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokVoucDeta " + intPlanID + "," + currentPage + "," + pageSize + ",'" + strWhere + "'");
+                    dsBrokPlan = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokVoucDeta " + intPlanID + "," + currentPage + "," + pageSize + ",@whereCondition", new SqlParameter("@whereCondition", strWhere));
                     #endregion
                 }
                 else if (dbParameters["Value"].Value.ToString() == "Report")
@@ -228,7 +228,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                     string strPeriFrom = Convert.ToDateTime(dbParameters["PeriFrom"].Value).ToString("dd/MMM/yyyy");
                     string strPeriTo = Convert.ToDateTime(dbParameters["PeriTo"].Value).ToString("dd/MMM/yyyy");
-                    int intSaleChanID = Convert.ToInt16(dbParameters["SaleChanID"].Value);
+                    int intSaleChanID = Convert.ToInt32(dbParameters["SaleChanID"].Value);
 
                     dsBrokPlan = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spSubBrokTaxInvoice " + "" + intSaleChanID + ",'" + strPeriFrom + "','" + strPeriTo + "'");
 
@@ -453,18 +453,19 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 }
                 #endregion SubBrok Delete
 
-                trans.Commit();
- 
-                
                 if (!blnSaved)
                 {
-                    strReturnMessageText = Convert.ToString(dbParameters[7].Value);
+                    strReturnMessageText = dbParameters != null && dbParameters.Length > ERROR_MESSAGE ? Convert.ToString(dbParameters[ERROR_MESSAGE].Value) : "";
                     col = new ErrorCollection();
                     col.Add(strReturnMessageText);
 
                     trans.Rollback();
                 }
-                blRetVal = true;
+                else
+                {
+                    trans.Commit();
+                    blRetVal = true;
+                }
                 #endregion
             }
 

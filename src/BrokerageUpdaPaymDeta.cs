@@ -65,7 +65,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             DataRow row = null;
 
             DBParameters dbParameters = (DBParameters)dbParams;
-            int iSalesChanID=Convert.ToInt16(dbParameters["SalesChanID"].Value) ;
+            int iSalesChanID=Convert.ToInt32(dbParameters["SalesChanID"].Value) ;
             String  sFromDate= Convert.ToDateTime(dbParameters["TranPeriodFrom"].Value).ToString("dd/MMM/yyyy");
             String sTodate = Convert.ToDateTime(dbParameters["TranPeriodTo"].Value).ToString("dd/MMM/yyyy");
 
@@ -99,7 +99,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             try
             {
                 DBParameters dbParameters = (DBParameters)dbParams;
-                int planId = Convert.ToInt16(dbParameters["PlanID"].Value);
+                int planId = Convert.ToInt32(dbParameters["PlanID"].Value);
                 string strWhereClause = "";
                 if (dbParameters["WhereClause"] != null)
                 {
@@ -169,8 +169,9 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                             dbParameter[3].Value = Convert.ToDateTime(dsBrokUpdaPaymDeta.Tables[0].Columns["DateOfPaym"].DefaultValue.ToString());
                             
                             success = Convert.ToBoolean(dataLibrary.ExecuteNonQuery(dbTransaction, CommandType.StoredProcedure, storedProcedureName, dbParameter));
+                            if (!success)
+                                break;
                         }
-                        dbTransaction.Commit();
                     }
                     else if (dsBrokUpdaPaymDeta.Tables[0].TableName == "dtImport")
                     {
@@ -196,19 +197,25 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                             dbParameter[4].Value = dsBrokUpdaPaymDeta.Tables[0].Rows[i]["UTRNo"];
 
                             success = Convert.ToBoolean(dataLibrary.ExecuteNonQuery(dbTransaction, CommandType.StoredProcedure, storedProcedureName, dbParameter));
+                            if (!success)
+                                break;
                         }
-                        dbTransaction.Commit();
                     }
                 }
 
                 if (success == false)
                 {
-                    errMessage = Convert.ToString(dbParameter[ERROR_MESSAGE].Value);
+                    errMessage = dbParameter != null && dbParameter.Length > ERROR_MESSAGE ? Convert.ToString(dbParameter[ERROR_MESSAGE].Value) : "";
                     errs = new ErrorCollection();
                     errs.Add(errMessage);
-                    dbTransaction.Rollback();
+                    if (dbTransaction != null)
+                        dbTransaction.Rollback();
                 }
-                returnVal = true;
+                else
+                {
+                    dbTransaction.Commit();
+                    returnVal = true;
+                }
             }
             catch (Bralerio.AppServices.Exception.Exception)
             {

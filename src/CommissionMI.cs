@@ -152,7 +152,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             finally
             {
-                trans.Dispose();
+                if (trans != null)
+                    trans.Dispose();
             }
 
             return success;
@@ -194,7 +195,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 {
                     startDate = (DateTime)dataLibrary.ExecuteScalar(trans, CommandType.Text, "Select (Min(wefDate)) from " +
                         DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXCommRateMast Where ProdID =" +
-                        SqlNumeric(CommissionRow["ProdID"]));
+                        SqlNumeric(CommissionRow["ProdID"]) + (CommissionRow["CommID"] == DBNull.Value ? "" : " and CommID <> " + SqlNumeric(CommissionRow["CommID"])));
                     if (DateTime.Compare(Convert.ToDateTime(CommissionRow["wefDate"]), Convert.ToDateTime(startDate)) == -1)
                     {
                         EndDate = startDate.AddDays(-1);
@@ -203,14 +204,14 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     {
                         endDate = (DateTime)dataLibrary.ExecuteScalar(trans, CommandType.Text, "Select (Max(wefDate)) from " +
                             DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXCommRateMast Where ProdID =" +
-                            SqlNumeric(CommissionRow["ProdID"]));
+                            SqlNumeric(CommissionRow["ProdID"]) + (CommissionRow["CommID"] == DBNull.Value ? "" : " and CommID <> " + SqlNumeric(CommissionRow["CommID"])));
                         if (DateTime.Compare(Convert.ToDateTime(endDate), Convert.ToDateTime(CommissionRow["wefDate"])) == -1)
                         {
                             EndDate = Convert.ToDateTime("06/06/2079");
                             dataLibrary.ExecuteNonQuery(trans, CommandType.Text, "Update " +
                                 DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXCommRateMast Set endDate ='" +
-                                Convert.ToDateTime(CommissionRow["wefDate"]).AddDays(-1).ToShortDateString() + "'  Where ProdID =" +
-                                SqlNumeric(CommissionRow["ProdID"]) + " and endDate ='" + EndDate.ToShortDateString() + "'");
+                                Convert.ToDateTime(CommissionRow["wefDate"]).AddDays(-1).ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'  Where ProdID =" +
+                                SqlNumeric(CommissionRow["ProdID"]) + " and endDate ='" + EndDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'");
 
                         }
                         else
@@ -364,7 +365,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             finally
             {
-                trans.Dispose();
+                if (trans != null)
+                    trans.Dispose();
             }
             return isDelete;
         }
@@ -556,12 +558,12 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                         if (isTolerable)
                         {
-                            sbRecords.Append("UPDATE " + DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXCommReceivable SET CommReceivable=" + commissionRate);
+                            sbRecords.Append("UPDATE " + DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXCommReceivable SET CommReceivable=" + SqlNumeric(commissionRate));
                             sbRecords.Append(" WHERE PremDepoKey=" + drRow["PremDepoKey"] + " AND PoliYear = " + drRow["PoliYear"]);
                         }
                         else
                         {
-                            sbRecords.Append("UPDATE " + DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXCommReceivable SET CommReceivable=" + commissionRate + ",IsReco=0");
+                            sbRecords.Append("UPDATE " + DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXCommReceivable SET CommReceivable=" + SqlNumeric(commissionRate) + ",IsReco=0");
                             sbRecords.Append(" WHERE PremDepoKey=" + drRow["PremDepoKey"] + " AND PoliYear = " + drRow["PoliYear"]);
                         }
 
@@ -580,12 +582,12 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                         if (isTolerable)
                         {
-                            sbRecords.Append("UPDATE " + DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXCommReceivable SET CommReceivable=" + commissionRate);
+                            sbRecords.Append("UPDATE " + DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXCommReceivable SET CommReceivable=" + SqlNumeric(commissionRate));
                             sbRecords.Append(" WHERE PremDepoKey=" + drRow["PremDepoKey"] + " AND PoliYear = " + drRow["PoliYear"]);
                         }
                         else
                         {
-                            sbRecords.Append("UPDATE " + DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXCommReceivable SET CommReceivable=" + commissionRate + ",IsReco=0");
+                            sbRecords.Append("UPDATE " + DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXCommReceivable SET CommReceivable=" + SqlNumeric(commissionRate) + ",IsReco=0");
                             sbRecords.Append(" WHERE PremDepoKey=" + drRow["PremDepoKey"] + " AND PoliYear = " + drRow["PoliYear"]);
                         }
 
@@ -635,8 +637,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 sqlQuery.Append("M.BirtDate AS MembBirtDate,D.TranType,R.Premium,R.PoliYear,R.CommReceivable,");
                 sqlQuery.Append("IsNull(CR.CommReceived,0) AS CommReceived,");
                 sqlQuery.Append("IsNull(T.CommToleAmou,0) AS CommToleAmou,");
-                sqlQuery.Append("IsNull(T.CommToleAmou,1) AS IsPlusTole,");
-                sqlQuery.Append("IsNull(T.CommToleAmou,1) AS IsMinuTole");
+                sqlQuery.Append("IsNull(T.IsPlusTole,1) AS IsPlusTole,");
+                sqlQuery.Append("IsNull(T.IsMinuTole,1) AS IsMinuTole");
 
                 sqlQuery.Append(" FROM (((((" + DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXPolicy P ");
                 sqlQuery.Append(" INNER JOIN " + DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXPoliPremSche S ON (P.PoliKey=S.PoliKey AND P.DueDate=S.DueDate))");

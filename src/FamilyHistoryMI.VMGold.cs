@@ -47,7 +47,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             finally
             {
-                trans.Dispose();
+                if (trans != null)
+                    trans.Dispose();
             }
         }
         
@@ -151,7 +152,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             finally
             {
-                trans.Dispose();
+                if (trans != null)
+                    trans.Dispose();
             }
             return isSuccess;
         }

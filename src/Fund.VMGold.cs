@@ -172,7 +172,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             finally 
             {
-                trans.Dispose();
+                if (trans != null)
+                    trans.Dispose();
                 parameterList = null;
                 protectedFundData = null;
                 entryLoadData = null;

@@ -308,7 +308,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 {
                     if (strFileStructureDetail.Length > 1)
                     {
-                        if (String.IsNullOrEmpty(strFileStructureDetail[0]) && String.IsNullOrEmpty(strFileStructureDetail[1]) && String.IsNullOrEmpty(strFileStructureDetail[2]))
+                        if (String.IsNullOrEmpty(strFileStructureDetail[0]) && String.IsNullOrEmpty(strFileStructureDetail[1]) && (strFileStructureDetail.Length < 3 || String.IsNullOrEmpty(strFileStructureDetail[2])))
                         {
                             return;
                         }

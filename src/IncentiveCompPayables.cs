@@ -429,11 +429,11 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                         + ".spIncentiveCompPayablesDetail1Save ";
                         this.dataLibrary.ExecuteNonQuery(trans, CommandType.StoredProcedure, qStr, participateFundParam);
                     }
-
-                    qStr = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner
-                      + ".spIncentiveCompPayablesDetail2Delete " + inceCompePayaID;
-                    dataLibrary.ExecuteNonQuery(trans, CommandType.Text, qStr);
                 }
+
+                qStr = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner
+                  + ".spIncentiveCompPayablesDetail2Delete " + inceCompePayaID;
+                dataLibrary.ExecuteNonQuery(trans, CommandType.Text, qStr);
 
                 rewardParam[0] = new System.Data.SqlClient.SqlParameter("@IncePayaID", SqlDbType.Int);
 

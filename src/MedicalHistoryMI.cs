@@ -123,7 +123,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             finally
             {
-                trans.Dispose();
+                if (trans != null)
+                    trans.Dispose();
             }
             return status;
         }

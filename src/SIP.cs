@@ -561,7 +561,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 					Type valType=dbParam.Value.GetType();
 					if((valType ==typeof(DateTime)) || (valType==typeof(string)))
 					{
-						lookUpParams=lookUpParams+" ' "+dbParam.Value.ToString().Replace("'","''")+" ' ";
+						lookUpParams=lookUpParams+"'"+(valType==typeof(DateTime)?((DateTime)dbParam.Value).ToString("dd/MMM/yyyy",System.Globalization.CultureInfo.InvariantCulture):dbParam.Value.ToString()).Replace("'","''")+"'";
 					}
 					else
 					{

@@ -144,6 +144,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                                 conn = dataLibrary.GetConnection();
                                 transaction = conn.BeginTransaction();
                                 result = Convert.ToBoolean(dataLibrary.ExecuteNonQuery(transaction, CommandType.StoredProcedure, sqlText, results));
+                                if (!result)
+                                    break;
                                 transaction.Commit();
                         }
                    }
@@ -163,6 +165,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                                 conn = dataLibrary.GetConnection();
                                 transaction = conn.BeginTransaction();
                                 result = Convert.ToBoolean(dataLibrary.ExecuteNonQuery(transaction, CommandType.StoredProcedure, sqlText, results));
+                                if (!result)
+                                    break;
                                 transaction.Commit();
                         }
                     }
@@ -175,12 +179,13 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 //if reult is false, collect error number and roll back to skip save
                 if (!result)
                 {
-                    errorCode = Convert.ToString(results[7].Value);
+                    errorCode = results != null && results.Length > ERROR_MESSAGE ? Convert.ToString(results[ERROR_MESSAGE].Value) : "";
 
                     errors = new Bralerio.AppServices.Exception.ErrorCollection();
 
                     errors.Add(errorCode);
-                    transaction.Rollback();
+                    if (transaction != null)
+                        transaction.Rollback();
                 }
                 else
                 {

@@ -107,7 +107,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             IDbConnection conn = null;
             IDbTransaction trans = null;
             DataTable upfrontPayableDataTable = null;
-            ErrorCollection er = null;
+            ErrorCollection er = new ErrorCollection();
             string messageText = "";
             bool returnValue = false;
             int upfrontPayableID;

@@ -86,7 +86,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 if (gg.Item("Value").Value.ToString() == "GetStructData") 
                 {
                     dsetDetail = new DataSet();
-                    dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokerageStrucDetails " + Convert.ToInt16(gg.Item("structID").Value));
+                    dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokerageStrucDetails " + Convert.ToInt32(gg.Item("structID").Value));
                     dsetDetail.Tables[0].TableName = "UMBrokStruMast";
                     dsetDetail.Tables[1].TableName = "UMBrokStruRateMast";
                     dsetDetail.Tables[2].TableName = "UMBrokRateScheMapp";
@@ -110,7 +110,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     {
                         whereCondition = "";
                     }
-                    dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokStrucListView " + currentPage + "," + pageSize + "," + isPaging + ",'" + orderBy + "','" + whereCondition + "'");
+                    dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokStrucListView " + currentPage + "," + pageSize + "," + isPaging + ",'" + orderBy + "',@WhereCondition", new System.Data.SqlClient.SqlParameter("@WhereCondition", whereCondition));
 
                 }
                 else if (gg.Item("Value").Value.ToString() == "GetSubBrokToSendStruct") 
@@ -131,7 +131,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                         whereCondition = "";
                     }
                     dsetDetail = new DataSet();
-                    dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetSubBrokToSendStruct " + currentPage + "," + pageSize + "," + isPaging + ",'" + orderBy + "','" + whereCondition + "'");
+                    dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetSubBrokToSendStruct " + currentPage + "," + pageSize + "," + isPaging + ",'" + orderBy + "',@WhereCondition", new System.Data.SqlClient.SqlParameter("@WhereCondition", whereCondition));
                 }
                 else if (gg.Item("Value").Value.ToString() == "GetSubBrokDeta") 
                 {
@@ -150,12 +150,12 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     }
                     dsetDetail = new DataSet();
 
-                    dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetSubBrokDeta " + "'" + whereCondition + "'" + ",'" + PeriFrom + "'");
+                    dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetSubBrokDeta @WhereCondition,'" + PeriFrom + "'", new System.Data.SqlClient.SqlParameter("@WhereCondition", whereCondition));
                 }
                 else if (gg.Item("Value").Value.ToString() == "GetStrucDetaForRateCard")
                 {
                     dsetDetail = new DataSet();
-                    dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetStrucDetaForRateCard " + Convert.ToInt16(gg.Item("structID").Value) + "");
+                    dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetStrucDetaForRateCard " + Convert.ToInt32(gg.Item("structID").Value) + "");
                 }
                 else if (gg.Item("Value").Value.ToString() == "GetPayaRate")
                 {
@@ -169,7 +169,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     AMCID = Convert.ToInt16(gg.Item("AMCID").Value);
                     Category = Convert.ToInt16(gg.Item("Category").Value);
                     FundCate = Convert.ToInt16(gg.Item("FundCate").Value);
-                    SaleChanID = Convert.ToInt16(gg.Item("SaleChanID").Value);
+                    SaleChanID = Convert.ToInt32(gg.Item("SaleChanID").Value);
                     RateFor = Convert.ToString(gg.Item("RateFor").Value).Replace("'", "''");
                     FundOrClassID = Convert.ToInt16(gg.Item("FundOrClassID").Value);
 
@@ -224,7 +224,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                         whereCondition = "";
                     }
                     dsetDetail = new DataSet();
-                    dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokUpfrontRecoReport  '" + TransFrom + "','" + TransTo + "'," + currentPage + "," + pageSize + ",'" + orderBy + "','" + whereCondition + "'");
+                    dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokUpfrontRecoReport  '" + TransFrom + "','" + TransTo + "'," + currentPage + "," + pageSize + ",'" + orderBy + "',@WhereCondition", new System.Data.SqlClient.SqlParameter("@WhereCondition", whereCondition));
                     dsetDetail.Tables[0].TableName = "dtUpfrontOutstandingData";
                     dsetDetail.Tables[1].TableName = "dtRecordCount";
                 }
@@ -256,7 +256,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
 
                     dsetDetail = new DataSet();
-                    dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokTrailRecoReport   '" + TransFrom + "','" + TransTo + "'," + currentPage + "," + pageSize + ",'" + orderBy + "','" + whereCondition + "'" + "," + OnBasis + "");
+                    dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokTrailRecoReport   '" + TransFrom + "','" + TransTo + "'," + currentPage + "," + pageSize + ",'" + orderBy + "',@WhereCondition" + "," + OnBasis + "", new System.Data.SqlClient.SqlParameter("@WhereCondition", whereCondition));
                     dsetDetail.Tables[0].TableName = "dtTrailOutstandingData";
                     dsetDetail.Tables[1].TableName = "dtRecordCount";
                 }
@@ -315,11 +315,14 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 			
 			try
 			{
-                //First delete record from database
+                //First delete record from database, in the transaction of the save
+
+                conn = dataLibrary.GetConnection();
+                trans = conn.BeginTransaction();
 
                 if (BrokerageStructDetails.Tables[0].Rows[0]["BrokStrucID"].ToString() != "0")
                 {
-                    DeleteMaster(BrokerageStructDetails.Tables[0].Rows[0]["BrokStrucID"]);
+                    dataLibrary.ExecuteNonQuery(trans, CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spDeleteBrokerageStrucDetails @BrokStrucID", new System.Data.SqlClient.SqlParameter("@BrokStrucID", BrokerageStructDetails.Tables[0].Rows[0]["BrokStrucID"]));
                 }
 
 
@@ -350,9 +353,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 				dbParameter[8].Value = BrokerageStructDetails.Tables[0].Rows[0]["IsAdditional"];
                 dbParameter[9].Value = BrokerageStructDetails.Tables[0].Rows[0]["ShortRemark"];
                 dbParameter[10].Value = BrokerageStructDetails.Tables[0].Rows[0]["Notes"];
-
-                conn = dataLibrary.GetConnection();
-                trans = conn.BeginTransaction();
 
                 {
                     Flag = Convert.ToBoolean(dataLibrary.ExecuteNonQuery(trans, CommandType.StoredProcedure, cmdText, dbParameter));
@@ -474,17 +474,18 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     }
                 }
 
-                trans.Commit();
-
                 if (!Flag)
                 {
-                    sErrorMessage = Convert.ToString(dbParameter[7].Value);
+                    sErrorMessage = dbParameter.Length > ERROR_MESSAGE ? Convert.ToString(dbParameter[ERROR_MESSAGE].Value) : "";
                     cltErrors = new ErrorCollection();
                     cltErrors.Add(sErrorMessage);
                     trans.Rollback();
                 }
-                
-                bStatus = true;
+                else
+                {
+                    trans.Commit();
+                    bStatus = true;
+                }
 			}
 	
 			catch (Bralerio.AppServices.Exception.Exception applicationException)

@@ -42,6 +42,15 @@ namespace SQLServerDAL.Tests
             Assert.Equal(new object[] { "5", 1, 12 }, new[] { calls[3]["@CyclID"], calls[3]["@IsSave"], calls[3]["@BrokPaymPlanDetaID"] });
             Assert.Equal("6", calls[4]["@CyclID"]);
             Assert.Equal(12, calls[5]["@BrokPaymPlanDetaID"]);
+
+            // A procedure that saves no row, or a plan with nothing to save, fails the save and commits nothing.
+            db = new StandInDb();
+            db.Connection.Affected("spBrokPlanCyclMappSave", 0);
+            Assert.False(new BrokeragePaymentPlanMaster(db.DataLib).SaveMasterDetail(null, data));
+            Assert.Equal(new[] { "spBrokPlanMastSave", "spBrokPlanDetaSave", "spBrokDeductionSave", "spBrokPlanCyclMappSave", "spBrokPlanCyclMappSave", "spBrokPaymTranDetaSave", "ROLLBACK" }, db.CallNames());
+            db = new StandInDb();
+            Assert.False(new BrokeragePaymentPlanMaster(db.DataLib).SaveMasterDetail(null, StandInDb.Set(("PlanDetail", PlanDetail()))));
+            Assert.Equal(new[] { "ROLLBACK" }, db.CallNames());
         }
 
         [Fact]
@@ -69,12 +78,13 @@ namespace SQLServerDAL.Tests
             db.Connection.Answer("spGetBrokPaymentPlan_new", StandInDb.Table("SaleChanID", 3), StandInDb.Table("A", 1), StandInDb.Table("TDS", 10m), StandInDb.Table("Count", 1));
             BrokeragePaymentPlanMaster master = new BrokeragePaymentPlanMaster(db.DataLib);
 
-            DataSet set = master.GetDetailData(StandInDb.Params("Value", "CreatePlan", "Type", "New", "TranPeriodFrom", From, "TranPeriodTo", To, "currentPage", 1, "pageSize", 20, "isPaging", 1, "OrderBy", "", "whereCondition", ""));
+            DataSet set = master.GetDetailData(StandInDb.Params("Value", "CreatePlan", "Type", "New", "TranPeriodFrom", From, "TranPeriodTo", To, "currentPage", 1, "pageSize", 20, "isPaging", 1, "OrderBy", "ChanName", "whereCondition", "ChanName = 'A'"));
             Assert.True(master.DeleteMasterDetail(9));
 
             Assert.Equal(new[] { "dtGridData", "dtGetData", "dtCalcTDS", "dtRecordCount" }, new[] { set.Tables[0].TableName, set.Tables[1].TableName, set.Tables[2].TableName, set.Tables[3].TableName });
             Assert.Equal(3, set.Tables["dtGridData"].Rows[0]["SaleChanID"]);
-            Assert.EndsWith("spGetBrokPaymentPlan_new 1,20,1,'','', '01/Jan/2026','31/Jan/2026',False", db.Connection.Calls[0].Text);
+            Assert.EndsWith("spGetBrokPaymentPlan_new 1,20,1,@OrderBy,@whereCondition, '01/Jan/2026','31/Jan/2026',False", db.Connection.Calls[0].Text);
+            Assert.Equal(new object[] { "ChanName", "ChanName = 'A'" }, db.Connection.Calls[0].Parameters.Values);
             Assert.Equal(new[] { "spGetBrokPaymentPlan_new", "spDeleteBrokeragePlanDetails", "COMMIT" }, db.CallNames());
             Assert.EndsWith("spDeleteBrokeragePlanDetails 9", db.Connection.Calls[1].Text);
             Assert.True(db.Connection.Calls[1].InTransaction);
@@ -84,7 +94,7 @@ namespace SQLServerDAL.Tests
         [InlineData("CreatePlanSummary", "spSummaryPaymPlan 1,20")]
         [InlineData("CreateBankExcel", "spGenerateBankFile 9")]
         [InlineData("UpdaPaymDeta", "spUpdaPaymDeta 9")]
-        [InlineData("BrokerageVoucher", "spGetBrokVoucDeta 9,1,20,''")]
+        [InlineData("BrokerageVoucher", "spGetBrokVoucDeta 9,1,20,@whereCondition")]
         [InlineData("Report", "spGetVoucData 'V''1','IFA7'")]
         [InlineData("GeneSubBrokTaxInvoice", "spSubBrokTaxInvoice 3,'01/Jan/2026','31/Jan/2026'")]
         [InlineData("PaymPlanRates", "spGetBrokPayPlanRates 9,12,3,'01/Jan/2026','31/Jan/2026',1")]
@@ -94,7 +104,7 @@ namespace SQLServerDAL.Tests
             db.Connection.Answer(call.Split(' ')[0], StandInDb.Table("A", 1));
 
             DataSet set = new BrokeragePaymentPlanMaster(db.DataLib).GetDetailData(StandInDb.Params("Value", value, "PlanID", 9, "currentPage", 1, "pageSize", 20,
-                "VoucherNo", "V'1", "IFAID", "IFA7", "PeriFrom", From, "PeriTo", To, "SaleChanID", 3, "BrokPaymPlanDetaID", 12, "TranPeriodFrom", From, "TranPeriodTo", To, "IsAddMode", 1));
+                "VoucherNo", "V'1", "IFAID", "IFA7", "PeriFrom", From, "PeriTo", To, "SaleChanID", 3, "BrokPaymPlanDetaID", 12, "TranPeriodFrom", From, "TranPeriodTo", To, "IsAddMode", 1, "whereCondition", "ChanName = 'A'"));
 
             Assert.EndsWith(call, Assert.Single(db.Connection.Calls).Text);
             Assert.Equal(1, set.Tables[0].Rows[0]["A"]);
@@ -125,6 +135,12 @@ namespace SQLServerDAL.Tests
             Assert.Equal(5, calls[4]["@DistID"]);
             Assert.Equal(8, calls[8]["@DistID"]);
             Assert.DoesNotContain(calls, call => call.InTransaction);
+
+            // A distributor whose cycle is not opened logs nothing under the cycle of the one before.
+            db = new StandInDb();
+            db.Connection.Output("spSaveBrokPayaCyclMast", "@CyclID", 77, DBNull.Value);
+            Assert.True(new BrokeragePayableProcessMaster(db.DataLib).SaveMasterDetail(ProcessRow(false, 0, "4,5"), null));
+            Assert.Equal(new[] { "spDeleteBrokModiRateID" }.Concat(cycle).Append("spSaveBrokPayaCyclMast"), db.CallNames());
         }
 
         [Fact]
@@ -316,6 +332,14 @@ namespace SQLServerDAL.Tests
             Assert.Equal("NEFT-2", calls[1]["@PaymRefNo"]);
             Assert.Equal(new object[] { 9, "R Shah", "0012", 1030m, "UTR9" }, new[] { calls[3]["@PlanID"], calls[3]["@BeneficiaryName"], calls[3]["@AccountNumber"], calls[3]["@TotalAmount"], calls[3]["@UTRNo"] });
             Assert.EndsWith("spDeleteBrokeragePlanDetails 9", calls[5].Text);
+
+            // A row that is not saved fails the whole batch, and a batch with no rows saves nothing.
+            db = new StandInDb();
+            db.Connection.Affected("spUpdaPaymDetaSave", 0, 1);
+            Assert.False(new BrokerageUpdaPaymDetaMaster(db.DataLib).SaveMasterDetail(null, saved.DataSet));
+            Assert.Equal(new[] { "spUpdaPaymDetaSave", "ROLLBACK" }, db.CallNames());
+            Assert.False(new BrokerageUpdaPaymDetaMaster(db.DataLib).SaveMasterDetail(null, StandInDb.Set(("dtSave", saved.Clone()))));
+            Assert.Equal(2, db.Connection.Calls.Count);
         }
     }
 }

@@ -75,12 +75,13 @@ namespace SQLServerDAL.Tests
             Call[] calls = Calls(db, "Select Count(CommId)", "Select (Min(wefDate))", "Select (Max(wefDate))", "Update VMGoldApp.dbo.UXCommRateMast Set endDate",
                 "spCommissionSave", "spCommissionDetaDelete", "spCommissionSaveDeta", "spCommissionSaveDeta", "SELECT P.PoliKey", "UPDATE", "UPDATE", "COMMIT");
             InTransaction(calls, 0, 11);
-            Assert.Contains("endDate ='" + Wef.AddDays(-1).ToShortDateString() + "'  Where ProdID =5 and endDate ='" + NoEnd.ToShortDateString() + "'", calls[3].Text);
+            Assert.EndsWith("endDate ='31/Mar/2026'  Where ProdID =5 and endDate ='06/Jun/2079'", calls[3].Text);
             Assert.Equal(NoEnd.ToString("dd/MMM/yyyy"), calls[4]["@endDate"]);
             Assert.Equal(9, calls[4]["@CommID"]);
             Assert.EndsWith("spCommissionDetaDelete 9", calls[5].Text);
             Assert.Equal(new object[] { 1, 1, 5m, 9 }, calls[6].Parameters.Values);
             Assert.Equal(new object[] { 2, 100, 3m, 9 }, calls[7].Parameters.Values);
+            Assert.Contains("IsNull(T.CommToleAmou,0) AS CommToleAmou,IsNull(T.IsPlusTole,1) AS IsPlusTole,IsNull(T.IsMinuTole,1) AS IsMinuTole", calls[8].Text);
             Assert.Contains("P.ProdId=5 AND R.IsReco <> 1 AND P.CommDate BETWEEN '01/Apr/2026' AND '06/Jun/2079' AND P.PaymMode IN ('Y','H')", calls[8].Text);
             Assert.EndsWith("UXCommReceivable SET CommReceivable=50 WHERE PremDepoKey=71 AND PoliYear = 1", calls[9].Text);
             Assert.EndsWith("UXCommReceivable SET CommReceivable=30,IsReco=0 WHERE PremDepoKey=72 AND PoliYear = 2", calls[10].Text);
@@ -101,6 +102,18 @@ namespace SQLServerDAL.Tests
             Call[] calls = Calls(db, "Select Count(CommId)", "Select (Min(wefDate))", "spCommissionSave", "spCommissionDetaDelete", "spCommissionSaveDeta", "SELECT P.PoliKey", "COMMIT");
             Assert.Equal("31/Mar/2019", calls[2]["@endDate"]);
             Assert.Contains("P.CommDate BETWEEN '01/Apr/2018' AND '31/Mar/2019'", calls[5].Text);
+        }
+
+        [Fact]
+        public void CommissionModifyChecksItsDatesAgainstTheProductsOtherRates()
+        {
+            StandInDb db = new StandInDb();
+            AnswerRateDates(db, new DateTime(2025, 1, 1));
+
+            Assert.True(new CommissionMasterMI(db.DataLib).SaveMasterDetail(RateRow(9), StandInDb.Set(("commissionTable", StandInDb.Table("PoliYearFrom,PoliYearTo,CommRate", 1, 100, 5m)))));
+
+            Assert.All(db.Connection.Calls.Take(3), call => Assert.EndsWith("Where ProdID =5 and CommID <> 9", call.Text));
+            Assert.StartsWith("Select (Max(wefDate))", db.Connection.Calls[2].Text);
         }
 
         [Fact]
@@ -313,7 +326,7 @@ namespace SQLServerDAL.Tests
             master.GetMasterKeyData("StruName");
             Assert.Equal("LIC premiums", master.GetMasterRow(8)["StruName"]);
             Assert.Equal("POLNO", master.GetDetailData(8).Tables["FileStructureDetailData"].Rows[0]["StruFiel"]);
-            DataSet fields = StandInDb.Set(("FileStructureDetailData", StandInDb.Table("DWTFielID,StruFiel", 1, "POLNO~POLICY NO", 2, "PREM", 3, "")));
+            DataSet fields = StandInDb.Set(("FileStructureDetailData", StandInDb.Table("DWTFielID,StruFiel", 1, "POLNO~POLICY NO", 2, "PREM", 3, "", 4, "~")));
 
             Assert.True(master.SaveMasterDetail(Row("StruID,StruName,InsuID,TranType,ExcelColumns", null, "LIC premiums", 2, "P", "A,B"), fields));
             Assert.True(master.DeleteMasterDetail(8));

@@ -73,10 +73,10 @@ namespace SQLServerDAL.Tests
             DataTable[] sets = Array.ConvertAll(new[] { "M", "F", "O", "D", "A" }, name => StandInDb.Table(name, 1));
             db.Connection.Answer("spSIPGetLookUp", sets);
 
-            DataSet lookUp = new SIPMaster(db.DataLib).GetLookUpViewData(StandInDb.Params("Member", "O'Neil", "FundID", 21));
+            DataSet lookUp = new SIPMaster(db.DataLib).GetLookUpViewData(StandInDb.Params("Member", "O'Neil", "From", new DateTime(2026, 4, 1), "FundID", 21));
 
             Assert.Equal(new[] { "MemberData", "FundData", "FolioData", "DateData", "AMCData" }, Array.ConvertAll(new[] { 0, 1, 2, 3, 4 }, i => lookUp.Tables[i].TableName));
-            Assert.EndsWith("spSIPGetLookUp  ' O''Neil ' ,21", db.Connection.Calls[0].Text);
+            Assert.EndsWith("spSIPGetLookUp 'O''Neil','01/Apr/2026',21", db.Connection.Calls[0].Text);
         }
 
         [Fact]
@@ -296,6 +296,14 @@ namespace SQLServerDAL.Tests
             Assert.True(master.SaveMasterDetail(StandInDb.Table("Type", "SuspendLogin").Rows[0], loginSet));
             Assert.Equal(new[] { "spSuspendSBLogin", "COMMIT", "spSuspendSBLogin", "COMMIT" }, db.CallNames());
             Assert.Equal(new object[] { "5", "6" }, db.Connection.CallsTo("spSuspendSBLogin").ConvertAll(call => call["@SaleChanID"]).ToArray());
+
+            // A login that is not saved stops the run and is undone; a type with nothing to do saves nothing.
+            db.Connection.Calls.Clear();
+            db.Connection.Affected("spSuspendSBLogin", 1, 0);
+            Assert.False(master.SaveMasterDetail(StandInDb.Table("Type", "SuspendLogin").Rows[0], loginSet));
+            Assert.Equal(new[] { "spSuspendSBLogin", "COMMIT", "spSuspendSBLogin", "ROLLBACK" }, db.CallNames());
+            Assert.False(master.SaveMasterDetail(StandInDb.Table("Type", "UpdatePasswd").Rows[0], loginSet));
+            Assert.Equal(4, db.Connection.Calls.Count);
 
             db.Connection.Calls.Clear();
             Assert.True(master.DeleteMasterDetail(5));

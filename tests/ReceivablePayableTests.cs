@@ -43,7 +43,7 @@ namespace SQLServerDAL.Tests
             db.Connection.Answer("spGetBrokUpfrontRecoReport", one, one);
             db.Connection.Answer("spGetBrokTrailRecoReport", one, one);
             UpfrontReceivableMaster master = new UpfrontReceivableMaster(db.DataLib);
-            object[] page = { "currentPage", 2, "pageSize", 20, "isPaging", 1, "OrderBy", "Fund's", "WhereCondition", "AMCID = 2" };
+            object[] page = { "currentPage", 2, "pageSize", 20, "isPaging", 1, "OrderBy", "Fund's", "WhereCondition", "FundName = 'Equity'" };
 
             master.GetMasterKeyData("Name");
             Assert.Equal(2, master.GetMasterRow(3)["AMCID"]);
@@ -69,17 +69,19 @@ namespace SQLServerDAL.Tests
                 "spUpfrontReceivableGetKeyRows '[Name]'",
                 "spUpfrontReceivableGetRow 3",
                 "spGetBrokerageStrucDetails 3",
-                "spGetBrokStrucListView 2,20,1,'Fund''s','AMCID = 2'",
-                "spGetSubBrokToSendStruct 2,20,1,'Fund''s','AMCID = 2'",
-                "spGetSubBrokDeta '','01/Apr/2026'",
+                "spGetBrokStrucListView 2,20,1,'Fund''s',@WhereCondition",
+                "spGetSubBrokToSendStruct 2,20,1,'Fund''s',@WhereCondition",
+                "spGetSubBrokDeta @WhereCondition,'01/Apr/2026'",
                 "spGetStrucDetaForRateCard 3",
                 "spGetPayaRate '01/Apr/2026','30/Sep/2026',2,1,4,5,'U',21",
                 "spValidateBrokerageStruc '01/Apr/2026','30/Sep/2026',2,'7','21,22',1,1,0",
-                "spGetBrokUpfrontRecoReport  '01/Apr/2026','30/Sep/2026',2,20,'Fund''s','AMCID = 2'",
-                "spGetBrokTrailRecoReport   '01/Apr/2026','30/Sep/2026',2,20,'Fund''s','AMCID = 2',1",
+                "spGetBrokUpfrontRecoReport  '01/Apr/2026','30/Sep/2026',2,20,'Fund''s',@WhereCondition",
+                "spGetBrokTrailRecoReport   '01/Apr/2026','30/Sep/2026',2,20,'Fund''s',@WhereCondition,1",
                 "spBrokUpfrOutstandingPeriod ",
                 "spBrokTraiOutstandingPeriod 0",
             }, Texts(db));
+            Assert.Equal(new object[] { "FundName = 'Equity'", "FundName = 'Equity'", "", "FundName = 'Equity'", "FundName = 'Equity'" },
+                db.Connection.Calls.Where(call => call.Parameters.ContainsKey("@WhereCondition")).Select(call => call["@WhereCondition"]));
         }
 
         [Fact]
@@ -100,20 +102,27 @@ namespace SQLServerDAL.Tests
 
             Assert.True(new UpfrontReceivableMaster(db.DataLib).SaveMasterDetail(structure.Tables[0].Rows[0], structure));
 
-            AssertCallsInTransaction(db, "spDeleteBrokerageStrucDetails", "COMMIT", "spBrokerageStructSave", "spBrokerageRateSave", "spBrokerageFundSchemeSave",
-                "spBrokerageTranTypeSave", "spBrokerageTranTypeSave", "spDeleteBrokerageFundScheme", "spDeleteBrokerageFundScheme", "COMMIT");
+            string[] save = { "spDeleteBrokerageStrucDetails", "spBrokerageStructSave", "spBrokerageRateSave", "spBrokerageFundSchemeSave",
+                "spBrokerageTranTypeSave", "spBrokerageTranTypeSave", "spDeleteBrokerageFundScheme", "spDeleteBrokerageFundScheme" };
+            AssertCallsInTransaction(db, save.Append("COMMIT").ToArray());
             var calls = db.Connection.Calls;
             Assert.Equal(12, calls[0]["@BrokStrucID"]);
-            Assert.Equal(new object[] { 7, 1, 2, From, 500000m, 40 }, new[] { calls[2]["@ARN"], calls[2]["@StruBy"], calls[2]["@AMCID"], calls[2]["@PeriFrom"], calls[2]["@TranAmouTo"], calls[2]["@BrokStrucID"] });
-            Assert.Equal(new object[] { 40, "S", 1.5m, 0.25m }, new[] { calls[3]["@BrokStrucID"], calls[3]["@RateApplTo"], calls[3]["@UpfrRate"], calls[3]["@B15Ince"] });
-            Assert.Equal(new object[] { 70, 21, 0 }, new[] { calls[4]["@BrokRateID"], calls[4]["@FundID"], calls[4]["@FundClasID"] });
-            Assert.Equal(new object[] { 40, 1, 40, 2 }, new[] { calls[5]["@BrokStrucID"], calls[5]["@TranType"], calls[6]["@BrokStrucID"], calls[6]["@TranType"] });
-            Assert.Equal(new object[] { 12, 23, 0, 5 }, new[] { calls[7]["@BrokStrucID"], calls[7]["@FundID"], calls[7]["@FundClasID"], calls[7]["@BrokRateID"] });
-            Assert.Equal(new object[] { 0, 3 }, new[] { calls[8]["@FundID"], calls[8]["@FundClasID"] });
+            Assert.Equal(new object[] { 7, 1, 2, From, 500000m, 40 }, new[] { calls[1]["@ARN"], calls[1]["@StruBy"], calls[1]["@AMCID"], calls[1]["@PeriFrom"], calls[1]["@TranAmouTo"], calls[1]["@BrokStrucID"] });
+            Assert.Equal(new object[] { 40, "S", 1.5m, 0.25m }, new[] { calls[2]["@BrokStrucID"], calls[2]["@RateApplTo"], calls[2]["@UpfrRate"], calls[2]["@B15Ince"] });
+            Assert.Equal(new object[] { 70, 21, 0 }, new[] { calls[3]["@BrokRateID"], calls[3]["@FundID"], calls[3]["@FundClasID"] });
+            Assert.Equal(new object[] { 40, 1, 40, 2 }, new[] { calls[4]["@BrokStrucID"], calls[4]["@TranType"], calls[5]["@BrokStrucID"], calls[5]["@TranType"] });
+            Assert.Equal(new object[] { 12, 23, 0, 5 }, new[] { calls[6]["@BrokStrucID"], calls[6]["@FundID"], calls[6]["@FundClasID"], calls[6]["@BrokRateID"] });
+            Assert.Equal(new object[] { 0, 3 }, new[] { calls[7]["@FundID"], calls[7]["@FundClasID"] });
 
             db.Connection.Calls.Clear();
             Assert.True(new UpfrontReceivableMaster(db.DataLib).DeleteMasterDetail(12));
             AssertCallsInTransaction(db, "spDeleteBrokerageStrucDetails", "COMMIT");
+
+            // A save that a procedure reports as failed keeps the old structure: nothing is committed.
+            db = new StandInDb();
+            db.Connection.Affected("spDeleteBrokerageFundScheme", 0);
+            Assert.False(new UpfrontReceivableMaster(db.DataLib).SaveMasterDetail(structure.Tables[0].Rows[0], structure));
+            AssertCallsInTransaction(db, save.Append("ROLLBACK").ToArray());
         }
 
         // 2. Upfront payable
@@ -143,6 +152,12 @@ namespace SQLServerDAL.Tests
                 new[] { calls[0]["@amcID"], calls[0]["@applyOn"], calls[0]["@fundID"], calls[0]["@fundSubCateID"], calls[0]["@saleChanGrouID"], calls[0]["@effFrom"], calls[0]["@modiBy"], calls[0]["@brokOn"] });
             Assert.Equal(new object[] { 15, 1, 1.25m }, new[] { calls[1]["@UpfrBrokPayaID"], calls[1]["@TranTypeID"], calls[1]["@BrokRate"] });
             Assert.Equal(new object[] { 15, 2, 50000m }, new[] { calls[2]["@UpfrBrokPayaID"], calls[2]["@TranTypeID"], calls[2]["@StarApplAmou"] });
+
+            // A save procedure that reports no rows and no message still saves the slabs, as the trail payable does.
+            db = new StandInDb();
+            db.Connection.Affected("spUpfrontPayableSave", 0);
+            Assert.True(new UpfrontPayableMaster(db.DataLib).SaveMasterDetail(UpfrontPayableRow(DBNull.Value, 0), UpfrontPayableDetail()));
+            AssertCallsInTransaction(db, "spUpfrontPayableSave", "spUpfrontPayableDetailSave", "spUpfrontPayableDetailSave", "COMMIT");
         }
 
         [Fact]

@@ -22,11 +22,11 @@ namespace SqlServerStandIn
         public IDbTransaction Transaction { get; set; }
         public UpdateRowSource UpdatedRowSource { get; set; }
 
-        /// <summary>Returns -1, as a procedure with SET NOCOUNT ON does.</summary>
+        /// <summary>The rows put in as affected by the call; unset, -1, as a procedure with SET NOCOUNT ON returns.</summary>
         public int ExecuteNonQuery()
         {
             Execute();
-            return -1;
+            return connection.RowsAffected(StandInConnection.NameOf(CommandType, CommandText));
         }
 
         /// <summary>The first column of the first row, or null.</summary>

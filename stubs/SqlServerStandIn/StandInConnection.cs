@@ -1,7 +1,7 @@
 // A plain stand-in for SQL Server and the VMGold databases' stored procedures, which can't be had here
 // and would outgrow all their callers. It is an ADO.NET connection that holds no business rules: it
-// records every command run on it as a Call, and answers a call only with the result sets and output
-// values that its user put in under the procedure's name (or, for plain SQL, a name that appears in it).
+// records every command run on it as a Call, and answers a call only with the result sets, output values
+// and affected-row counts that its user put in under the procedure's name (or, for plain SQL, a name that appears in it).
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -12,7 +12,8 @@ namespace SqlServerStandIn
     public class StandInConnection : IDbConnection
     {
         private readonly Dictionary<string, DataTable[]> answers = new Dictionary<string, DataTable[]>(StringComparer.OrdinalIgnoreCase);
-        private readonly List<Tuple<string, string, object>> outputs = new List<Tuple<string, string, object>>();
+        private readonly List<Tuple<string, string, object[]>> outputs = new List<Tuple<string, string, object[]>>();
+        private readonly Dictionary<string, int[]> rowsAffected = new Dictionary<string, int[]>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>Every command run, COMMIT and ROLLBACK, in order.</summary>
         public List<Call> Calls { get; } = new List<Call>();
@@ -28,10 +29,16 @@ namespace SqlServerStandIn
             answers[name] = resultSets;
         }
 
-        /// <summary>The value that the procedure sets in an output parameter.</summary>
-        public void Output(string name, string parameterName, object value)
+        /// <summary>The value that the procedure sets in an output parameter; several go to successive calls, the last to the rest.</summary>
+        public void Output(string name, string parameterName, params object[] values)
         {
-            outputs.Add(Tuple.Create(name, parameterName.TrimStart('@'), value));
+            outputs.Add(Tuple.Create(name, parameterName.TrimStart('@'), values));
+        }
+
+        /// <summary>The rows that successive calls of the procedure report as affected, the last count for the rest; unset, -1.</summary>
+        public void Affected(string name, params int[] rowCounts)
+        {
+            rowsAffected[name] = rowCounts;
         }
 
         /// <summary>The calls of that name, in order.</summary>
@@ -70,6 +77,18 @@ namespace SqlServerStandIn
             Calls.Add(call);
         }
 
+        /// <summary>The rows that the last call of that name reports as affected.</summary>
+        internal int RowsAffected(string name)
+        {
+            int[] rowCounts;
+            return rowsAffected.TryGetValue(name, out rowCounts) ? OfCall(rowCounts, CallsTo(name).Count - 1) : -1;
+        }
+
+        private static T OfCall<T>(T[] values, int call)
+        {
+            return values[Math.Min(call, values.Length - 1)];
+        }
+
         /// <summary>
         /// Runs a command: sets the output values put in for it, records it, and returns fresh copies of its result sets.
         /// </summary>
@@ -77,10 +96,11 @@ namespace SqlServerStandIn
         {
             string name = NameOf(command.CommandType, command.CommandText);
             bool isProcedure = name != command.CommandText.Trim();
-            foreach (Tuple<string, string, object> output in outputs)
+            int call = CallsTo(name).Count;
+            foreach (Tuple<string, string, object[]> output in outputs)
             {
                 if (string.Equals(output.Item1, name, StringComparison.OrdinalIgnoreCase) && command.Parameters.Contains(output.Item2))
-                    ((IDataParameter)command.Parameters[output.Item2]).Value = output.Item3;
+                    ((IDataParameter)command.Parameters[output.Item2]).Value = OfCall(output.Item3, call);
             }
             Calls.Add(new Call(name, command.CommandText, command.CommandType, command.Transaction != null, command.Parameters));
 
