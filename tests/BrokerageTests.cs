@@ -33,7 +33,8 @@ namespace SQLServerDAL.Tests
 
             Assert.True(new BrokeragePaymentPlanMaster(db.DataLib).SaveMasterDetail(null, data));
 
-            Assert.Equal(new[] { "spBrokPlanMastSave", "spBrokPlanDetaSave", "spBrokDeductionSave", "spBrokPlanCyclMappSave", "spBrokPlanCyclMappSave", "spBrokPaymTranDetaSave", "COMMIT" }, db.CallNames());
+            string[] save = { "spBrokPlanMastSave", "spBrokPlanDetaSave", "spBrokDeductionSave", "spBrokPlanCyclMappSave", "spBrokPlanCyclMappSave", "spBrokPaymTranDetaSave" };
+            Assert.Equal(save.Append("COMMIT"), db.CallNames());
             AssertAllInTransactionThenCommit(db);
             var calls = db.Connection.Calls;
             Assert.Equal(From, calls[0]["@PeriFrom"]);
@@ -47,7 +48,7 @@ namespace SQLServerDAL.Tests
             db = new StandInDb();
             db.Connection.Affected("spBrokPlanCyclMappSave", 0);
             Assert.False(new BrokeragePaymentPlanMaster(db.DataLib).SaveMasterDetail(null, data));
-            Assert.Equal(new[] { "spBrokPlanMastSave", "spBrokPlanDetaSave", "spBrokDeductionSave", "spBrokPlanCyclMappSave", "spBrokPlanCyclMappSave", "spBrokPaymTranDetaSave", "ROLLBACK" }, db.CallNames());
+            Assert.Equal(save.Append("ROLLBACK"), db.CallNames());
             db = new StandInDb();
             Assert.False(new BrokeragePaymentPlanMaster(db.DataLib).SaveMasterDetail(null, StandInDb.Set(("PlanDetail", PlanDetail()))));
             Assert.Equal(new[] { "ROLLBACK" }, db.CallNames());

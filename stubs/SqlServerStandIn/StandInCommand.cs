@@ -26,7 +26,7 @@ namespace SqlServerStandIn
         public int ExecuteNonQuery()
         {
             Execute();
-            return connection.RowsAffected(StandInConnection.NameOf(CommandType, CommandText));
+            return connection.RowsAffected(connection.Calls[connection.Calls.Count - 1].Name);
         }
 
         /// <summary>The first column of the first row, or null.</summary>
