@@ -45,8 +45,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 currentPage = Convert.ToInt32(dbpParams.Item("currentPage").Value);
                 IsExcel = Convert.ToInt32(dbpParams.Item("IsExcel").Value);
                 
-                ds = new DataSet();
-
                 ds = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner
                     + ".spGetBrokOutstandingData " + pageSize + "," + currentPage + ",'" + GroupBy + "'" + "," + RegiID + "," + AMCID + ","
                     + DistID + ",'" + FromDate + "','" + ToDate + "'," + IsExcel);

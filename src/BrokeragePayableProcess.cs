@@ -65,7 +65,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     brokPayableSet = new DataSet();
                     custDetailTable = dataLibrary.GetDataTable(DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner
                                             + ".spGetRMRevenueCreditSummary '" + FromDate + "','" + ToDate
-                                            + "'," + Convert.ToInt64(dbpParams.Item("RMID").Value) ?? string.Empty);
+                                            + "'," + Convert.ToInt64(dbpParams.Item("RMID").Value));
                     custDetailTable.TableName = "RMRevenueCreditSummary";
                     brokPayableSet.Tables.Add(custDetailTable);
                 }
@@ -77,7 +77,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     brokPayableSet = new DataSet();
                     custDetailTable = dataLibrary.GetDataTable(DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner
                                      + ".spGetRMInDirectRevenueCreditSummary '" + FromDate + "','" + ToDate
-                                     + "'," + Convert.ToInt64(dbpParams.Item("SalechanID").Value) ?? string.Empty);
+                                     + "'," + Convert.ToInt64(dbpParams.Item("SalechanID").Value));
                     custDetailTable.TableName = "RMRevenueCreditSummary";
                     brokPayableSet.Tables.Add(custDetailTable);
                 }
@@ -91,7 +91,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     brokPayableSet = new DataSet();
                     custDetailTable = dataLibrary.GetDataTable(DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner
                                          + ".spGetRevenueTransactionSummary '" + RMSalechanid + "','" + FromDate + "','" + ToDate
-                                         + "'," + SBSalechanId ?? string.Empty);
+                                         + "'," + SBSalechanId);
                     brokPayableSet.Tables.Add(custDetailTable);
                 }
                 else if (IsBrokCateEligible)
@@ -111,8 +111,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     ToDate = Convert.ToDateTime(dbpParams.Item("TranPeriodTo").Value).ToString("dd/MMM/yyyy");
                     distID = Convert.ToInt32(dbpParams.Item("DistID").Value);
                     AMCID = Convert.ToInt32(dbpParams.Item("AMCID").Value);
-
-                    brokPayableSet = new DataSet();
 
                     brokPayableSet = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner
                                             + ".spGetPendBrokPayaProcDetails '" + FromDate + "','" + ToDate + "'," + AMCID + "," + distID);
@@ -174,14 +172,13 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
         internal bool SaveMasterDetail(DataRow brokPayableRow, DataSet brokPayableData)
         {
-            IDbConnection cnn = null; //connection
             IDbDataParameter[] parameters = null;
 
             bool res = false;
 
             bool IsRateDefined = false;
             bool IsAutoBPP = false;
-            string outParam = "";
+            string commandText = "";
             int CyclID = 0;
             int AMCID = 0;
             int DistID = 0;
@@ -190,8 +187,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
             try
             {
-                outParam = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spDeleteBrokModiRateID";
-                dataLibrary.ExecuteNonQuery(CommandType.StoredProcedure, outParam);
+                commandText = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spDeleteBrokModiRateID";
+                dataLibrary.ExecuteNonQuery(CommandType.StoredProcedure, commandText);
 
                 //Save data for Auto Processing
 
@@ -225,7 +222,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                                 continue;
 
                             //save payable cycle data
-                            outParam = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spSaveBrokPayaCyclMast";
+                            commandText = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spSaveBrokPayaCyclMast";
 
                             parameters = new IDbDataParameter[5];
 
@@ -246,7 +243,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                             parameters[4] = new SqlParameter("@AMCID", SqlDbType.BigInt);
                             parameters[4].Value = Convert.ToInt32(brokPayableRow["AMCID"]);
 
-                            dataLibrary.ExecuteNonQuery(CommandType.StoredProcedure, outParam, parameters);
+                            dataLibrary.ExecuteNonQuery(CommandType.StoredProcedure, commandText, parameters);
 
                             CyclID = 0;
                             if (parameters[2].Value != System.DBNull.Value)
@@ -257,20 +254,20 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                             if (CyclID != 0)
                             {
                                 int ifaid = Convert.ToInt32(brokPayableRow["IFAID"]);
-                                outParam = "EXECUTE  WMAdmin." + DBSettings.DBObjectOwner + ".spSaveAutoBrokPayaProcLog " + ifaid + "," + CyclID
+                                commandText = "EXECUTE  WMAdmin." + DBSettings.DBObjectOwner + ".spSaveAutoBrokPayaProcLog " + ifaid + "," + CyclID
                                         + ",'" + Convert.ToDateTime(Convert.ToString(brokPayableRow["TranPeriodFrom"])).ToString("dd/MMM/yyyy") + "','"
                                         + Convert.ToDateTime(Convert.ToString(brokPayableRow["TranPeriodTo"])).ToString("dd/MMM/yyyy") + "',"
                                         + Convert.ToInt32(brokPayableRow["AMCID"]) + "," + Convert.ToInt32(Convert.ToBoolean(brokPayableRow["IsRateDefined"])) + "," + Convert.ToInt32(Convert.ToBoolean(brokPayableRow["IsUpfrStatDone"]))
                                         + "," + Convert.ToInt32(Convert.ToBoolean(brokPayableRow["IsTraiStatDone"])) + "," + Convert.ToInt32(Convert.ToBoolean(brokPayableRow["IsInceStatDone"])) + "," +
                                         Convert.ToInt32(Convert.ToBoolean(brokPayableRow["IsClawBackStatDone"])) + "," + Convert.ToInt32(id);
 
-                                dataLibrary.ExecuteNonQuery(CommandType.Text, outParam);
+                                dataLibrary.ExecuteNonQuery(CommandType.Text, commandText);
 
                                 AMCID = Convert.ToInt32(brokPayableRow["AMCID"]);
                                 IsRateDefined = Convert.ToBoolean(brokPayableRow["IsRateDefined"]);
 
 
-                                outParam = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spSaveBrokPayaCyclAMCMapp";
+                                commandText = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spSaveBrokPayaCyclAMCMapp";
                                 parameters = new IDbDataParameter[3];
 
                                 parameters[0] = new SqlParameter("@AMCID", SqlDbType.Int);
@@ -282,7 +279,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                                 parameters[2] = new SqlParameter("@CyclAMCMappID", SqlDbType.BigInt);
                                 parameters[2].Direction = ParameterDirection.InputOutput;
 
-                                dataLibrary.ExecuteNonQuery(CommandType.StoredProcedure, outParam, parameters);
+                                dataLibrary.ExecuteNonQuery(CommandType.StoredProcedure, commandText, parameters);
                             }
                         }
                     }
@@ -306,7 +303,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                         IsRateDefined = Convert.ToBoolean(brokPayableRow["IsRateDefined"]);
 
                         //call sp which identifies which sub brokers needs calculation
-                        outParam = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokPabySubBrokDetails";
+                        commandText = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokPabySubBrokDetails";
 
                         parameters = new IDbDataParameter[8];
 
@@ -334,11 +331,11 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                         parameters[7] = new SqlParameter("@DistID", SqlDbType.Int);
                         parameters[7].Value = DistID;
 
-                        DataTable dtSubBrokers = dataLibrary.ExecuteDataset(CommandType.StoredProcedure, outParam, parameters).Tables[0];
+                        DataTable dtSubBrokers = dataLibrary.ExecuteDataset(CommandType.StoredProcedure, commandText, parameters).Tables[0];
 
                         if (IsRateDefined)
                         {
-                            outParam = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spSaveModiRateID";
+                            commandText = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spSaveModiRateID";
 
                             parameters = new IDbDataParameter[3];
 
@@ -351,13 +348,13 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                             parameters[2] = new SqlParameter("@AMCID", SqlDbType.Int);
                             parameters[2].Value = AMCID;
 
-                            dataLibrary.ExecuteNonQuery(CommandType.StoredProcedure, outParam, parameters);
+                            dataLibrary.ExecuteNonQuery(CommandType.StoredProcedure, commandText, parameters);
                         }
 
                         if (dtSubBrokers != null)
                         {
                             //call sp which stores the sub brokers for calculation
-                            outParam = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spSaveBrokPayaCyclSubBrokMapp";
+                            commandText = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spSaveBrokPayaCyclSubBrokMapp";
 
                             foreach (DataRow dr in dtSubBrokers.Rows)
                             {
@@ -396,7 +393,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                                 parameters[10] = new SqlParameter("@DistID", SqlDbType.Int);
                                 parameters[10].Value = DistID;
 
-                                dataLibrary.ExecuteNonQuery(CommandType.StoredProcedure, outParam, parameters);
+                                dataLibrary.ExecuteNonQuery(CommandType.StoredProcedure, commandText, parameters);
 
                             }
                         }
@@ -405,7 +402,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                         try
                         {
-                            outParam = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spCallRMBrokPayaProcessRM";
+                            commandText = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spCallRMBrokPayaProcessRM";
 
                             parameters = new IDbDataParameter[4];
 
@@ -420,7 +417,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                             parameters[3] = new SqlParameter("@DistID", SqlDbType.Int);
                             parameters[3].Value = 0;
 
-                            dataLibrary.ExecuteNonQuery(CommandType.StoredProcedure, outParam, parameters);
+                            dataLibrary.ExecuteNonQuery(CommandType.StoredProcedure, commandText, parameters);
 
                         }
                         catch { }
@@ -460,7 +457,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             string PeriodTo = string.Empty;
             string AMCIDList = string.Empty;
             IDbDataParameter[] parameters = null;
-            string outParam = string.Empty;
+            string commandText = string.Empty;
             int DistID = 0;
 
             try
@@ -472,7 +469,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 AMCIDList = Convert.ToString(dbpParams.Item("AMCIDList").Value);
                 DistID = Convert.ToInt32(dbpParams.Item("DistID").Value);
 
-                outParam = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spDeleBrokPayaProcess";
+                commandText = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spDeleBrokPayaProcess";
 
                 parameters = new IDbDataParameter[5];
 
@@ -491,7 +488,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 parameters[4] = new SqlParameter("@DistiD", SqlDbType.Int);
                 parameters[4].Value = DistID;
 
-                dataLibrary.ExecuteNonQuery(CommandType.StoredProcedure, outParam, parameters);
+                dataLibrary.ExecuteNonQuery(CommandType.StoredProcedure, commandText, parameters);
 
                 if (parameters[3].Value != System.DBNull.Value)
                 {

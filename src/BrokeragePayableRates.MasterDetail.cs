@@ -229,16 +229,12 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         internal DataSet GetDetailData(object dbParams)
         {
             // Local variables
-            DataTable tbl = null;
             DataSet detailData = null;
             string Date;
-            int totalRows = 0;
             try
             {
                 DBParameters objParams = (DBParameters)dbParams;
                 Date = objParams.Item("Date").Value.ToString();
-
-                detailData = new DataSet();
 
                 detailData = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokStanRate @Date", new IDbDataParameter[] { CreateTextParameter("@Date", Date) });
 
@@ -263,10 +259,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
         public DataTable GetMasterKeyData(string sortColumn)
         {
-            DataTable tbl = null;
             DataSet dsrt = null;
-            string SortHeader;
-            int totalRows = 0;
             try
             {
 

@@ -60,12 +60,12 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
         public DataTable GetMasterKeyData(string sortColumn)
         {
-            BrokeragePayableRates Date = null;
+            BrokeragePayableRates brokeragePayableRates = null;
 
             try
             {
-                Date = new BrokeragePayableRates(dataLibrary);
-                return Date.GetMasterKeyData(sortColumn);
+                brokeragePayableRates = new BrokeragePayableRates(dataLibrary);
+                return brokeragePayableRates.GetMasterKeyData(sortColumn);
 
             }
             catch
@@ -74,7 +74,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             finally
             {
-                Date = null;
+                brokeragePayableRates = null;
             }
         }
 
@@ -128,11 +128,11 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
         public DataSet GetDetailData(object dbParams)
         {
-            BrokeragePayableRates stateMaintenance = null; 
+            BrokeragePayableRates brokeragePayableRates = null; 
             try
             {
-                stateMaintenance = new BrokeragePayableRates(dataLibrary);
-                return stateMaintenance.GetDetailData(dbParams);
+                brokeragePayableRates = new BrokeragePayableRates(dataLibrary);
+                return brokeragePayableRates.GetDetailData(dbParams);
             }
             catch
             {
@@ -140,7 +140,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             finally
             {
-                stateMaintenance = null;
+                brokeragePayableRates = null;
             }
         }
     }

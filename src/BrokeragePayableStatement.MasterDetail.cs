@@ -33,11 +33,9 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             // Local variables
             DataTable tbl = null;
             DataSet detailData = null;
-            string CyclDate, PeriFrom, PeriTo, Where;
-            int totalRows = 0;
             string TranPeriodFrom = string.Empty, TranPeriodTo = string.Empty, FilterCondi = string.Empty, strSQLCommand = string.Empty, CallFrom = string.Empty;
             int BrokTypeID = 0;
-            DataSet l_objDataSetReturn = new DataSet();            
+            DataSet l_objDataSetReturn = null;            
             IDbDataParameter[] l_objDBParams = null;
 
             try

@@ -88,7 +88,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 DBParameters dbParameters = (DBParameters)dbParams;
                 try
                 {
-                    IsExcel = Convert.ToBoolean(dbParameters["IsExcel"].Value); ;
+                    IsExcel = Convert.ToBoolean(dbParameters["IsExcel"].Value);
                 }
                 catch { }
 
@@ -110,7 +110,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                             }
                         }
 
-                        dsBrokPlan = new DataSet();
                         dsBrokPlan = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokPaymPlanforUpdate " + intPlanID + "," + currentPage + "," + pageSize + ",@whereCondition," + IsExcel + "", new SqlParameter("@whereCondition", strWhere));
 
                         if (IsExcel == false)
@@ -143,7 +142,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                             }
                         }
 
-                        dsBrokPlan = new DataSet();
                         dsBrokPlan = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokPaymentPlan_new " + currentPage + "," + pageSize + "," + isPaging + ",@OrderBy,@whereCondition, '" + fpTranPeriodFrom + "','" + fptranPeriodTo + "'," + IsExcel + "", new SqlParameter("@OrderBy", whereOrderBy), new SqlParameter("@whereCondition", strWhere));
 
                         if (IsExcel == false)
@@ -165,7 +163,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     int currentPage = Convert.ToInt16(dbParameters["currentPage"].Value);
                     int pageSize = Convert.ToInt16(dbParameters["pageSize"].Value);
 
-                    dsBrokPlan = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spSummaryPaymPlan " + currentPage + "," + pageSize + "" + "");
+                    dsBrokPlan = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spSummaryPaymPlan " + currentPage + "," + pageSize);
 
                     #endregion
                 }
@@ -189,7 +187,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 }
                 else if (dbParameters["Value"].Value.ToString() == "BrokerageVoucher")
                 {
-                    #region Broker Age Voucher
+                    #region Brokerage Voucher
                     int intPlanID = Convert.ToInt32(dbParameters["PlanID"].Value);
                    
                     int currentPage = Convert.ToInt16(dbParameters["currentPage"].Value);
@@ -210,9 +208,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 {
                     #region  Brokerage Payment Voucher
 
-                    DataTable dt = new DataTable();
-                    dsBrokPlan = new DataSet();
-
                     string VoucherNo = Convert.ToString(dbParameters["VoucherNo"].Value).Replace("'", "''");
                     string IFAID = Convert.ToString(dbParameters["IFAID"].Value).Replace("'", "''");
 
@@ -230,7 +225,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     string strPeriTo = Convert.ToDateTime(dbParameters["PeriTo"].Value).ToString("dd/MMM/yyyy");
                     int intSaleChanID = Convert.ToInt32(dbParameters["SaleChanID"].Value);
 
-                    dsBrokPlan = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spSubBrokTaxInvoice " + "" + intSaleChanID + ",'" + strPeriFrom + "','" + strPeriTo + "'");
+                    dsBrokPlan = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spSubBrokTaxInvoice " + intSaleChanID + ",'" + strPeriFrom + "','" + strPeriTo + "'");
 
                     #endregion
                 }
@@ -268,7 +263,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             IDbConnection oCon = null;
             bool isTransInProgress = false;
 
-            int intMaInID;
+            int intPlanID;
             int intbrokPaymPlanDetaID;
             
             ErrorCollection col;
@@ -295,7 +290,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
 
                     blnSaved = Convert.ToBoolean(dataLibrary.ExecuteNonQuery(trans, CommandType.StoredProcedure, strStoreProc, dbParameters));
-                    intMaInID = Convert.ToInt32(dbParameters[0].Value);
+                    intPlanID = Convert.ToInt32(dbParameters[0].Value);
 
                     for (int i = 0; i < dsBrokPaymPlan.Tables[0].Rows.Count; i++)
                     {
@@ -314,7 +309,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                         dbParameters[7] = new SqlParameter("@NetAmou", SqlDbType.Decimal);
 
                         dbParameters[0].Value = dsBrokPaymPlan.Tables[0].Rows[i]["BrokPaymPlanDetaID"];
-                        dbParameters[1].Value = intMaInID;
+                        dbParameters[1].Value = intPlanID;
                         dbParameters[2].Value = dsBrokPaymPlan.Tables[0].Rows[i]["SaleChanID"];
                         dbParameters[3].Value = dsBrokPaymPlan.Tables[0].Rows[i]["brokAmoun"];
                         dbParameters[4].Value = dsBrokPaymPlan.Tables[0].Rows[i]["ServiceTax"];
@@ -344,7 +339,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                         dbParameters[12] = new SqlParameter("@BrokPaymPlanDetaID", SqlDbType.Int);
 
                         dbParameters[0].Value = dsBrokPaymPlan.Tables[0].Rows[i]["PaymDeduID"];
-                        dbParameters[1].Value = intMaInID;
+                        dbParameters[1].Value = intPlanID;
 
                         dbParameters[2].Value = dsBrokPaymPlan.Tables[0].Rows[i]["DeductionDesc1"];
                         dbParameters[3].Value = dsBrokPaymPlan.Tables[0].Rows[i]["DeductionAmou1"];
@@ -376,7 +371,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                             dbParameters[2] = new SqlParameter("@IsSave", SqlDbType.Int);
                             dbParameters[3] = new SqlParameter("@BrokPaymPlanDetaID", SqlDbType.Int);
 
-                            dbParameters[0].Value = intMaInID;
+                            dbParameters[0].Value = intPlanID;
                             dbParameters[1].Value = dsBrokPaymPlan.Tables[0].Rows[i]["CyclID"].ToString().Split(',')[j];
                             dbParameters[2].Value = 1;
                             dbParameters[3].Value = intbrokPaymPlanDetaID;
