@@ -26,7 +26,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         internal DataSet GetDetailData(Object dbParams)
         {
             DataTable table = null;
-            DataSet dtBrokRectification = null;
+            DataSet dsBrokRectification = null;
             string BrokPeriFrom = "";
             string BrokPeriTo = "";
             int MembId = 0;
@@ -44,11 +44,11 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                 MembId = Convert.ToInt32(dbParameters["MembID"].Value);
 
-                dtBrokRectification = new DataSet();
+                dsBrokRectification = new DataSet();
                 table = dataLibrary.GetDataTable(DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spBrokRectificationDetailGetRow " + MembId + ",'" + BrokPeriFrom + "','" + BrokPeriTo + "'");
                 table.TableName = "BrokerageRectificationData";
-                dtBrokRectification.Tables.Add(table);
-                return dtBrokRectification;
+                dsBrokRectification.Tables.Add(table);
+                return dsBrokRectification;
             }
             catch (SqlException)
             {
@@ -71,7 +71,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             IDbConnection dbConnection = null;
             IDbDataParameter[] dbParameter = null;
             Boolean returnValue = false;
-            Boolean blnTransSave = false;
             string storedProcedureName = "";
             int cyclID = 0;
             int AMCID = 0;
@@ -128,10 +127,10 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                         dbParameter[3].Value = Convert.ToInt32(Convert.ToBoolean(row["IsBrokReve"]));
 
                         dbParameter[4] = new SqlParameter("@SaleChanID", SqlDbType.Int);
-                        dbParameter[4].Value = Convert.ToInt32(Convert.ToInt32(row["SaleChanID"]));
+                        dbParameter[4].Value = Convert.ToInt32(row["SaleChanID"]);
 
                         dbParameter[5] = new SqlParameter("@OldsaleChanID", SqlDbType.Int);
-                        dbParameter[5].Value = Convert.ToInt32(Convert.ToInt32(row["OldsaleChanID"]));
+                        dbParameter[5].Value = Convert.ToInt32(row["OldsaleChanID"]);
 
                         dataLibrary.ExecuteNonQuery(dbTransaction, CommandType.StoredProcedure, storedProcedureName, dbParameter);
                     }

@@ -95,7 +95,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
         internal DataSet GetDetailData(Object dbParams)
         {
-            DataSet orderDS = null;
+            DataSet dsPaymDeta = null;
             try
             {
                 DBParameters dbParameters = (DBParameters)dbParams;
@@ -110,7 +110,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                 }
                 int  ImportFlag = Convert.ToInt16(dbParameters["IsImport"].Value);
-                orderDS = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spUpdaPaymDeta " 
+                dsPaymDeta = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spUpdaPaymDeta " 
                               + planId + ", '" + strWhereClause.Replace("'", "''") + "'," + ImportFlag );
 
             }
@@ -127,7 +127,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 throw;
             }
             
-            return orderDS;
+            return dsPaymDeta;
         }
 
         internal Boolean SaveMaster(DataRow brokPlanRow, DataSet dsBrokUpdaPaymDeta)

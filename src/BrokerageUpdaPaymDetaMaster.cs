@@ -71,14 +71,14 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
         public DataSet GetDetailData(Object paymentPlanID)
         {
-            BrokerageUpdaPaymDeta BrokerageUpdaPaymDeta = null;
-            DataSet PlanNOddDS = null;
+            BrokerageUpdaPaymDeta brokerageUpdaPaymDeta = null;
+            DataSet dsPaymDeta = null;
             try
             {
-                BrokerageUpdaPaymDeta = new BrokerageUpdaPaymDeta(dataLibrary);
+                brokerageUpdaPaymDeta = new BrokerageUpdaPaymDeta(dataLibrary);
 
-                PlanNOddDS = BrokerageUpdaPaymDeta.GetDetailData(paymentPlanID);
-                return PlanNOddDS;
+                dsPaymDeta = brokerageUpdaPaymDeta.GetDetailData(paymentPlanID);
+                return dsPaymDeta;
             }
             catch
             {
@@ -86,19 +86,19 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             finally
             {
-                BrokerageUpdaPaymDeta = null;
+                brokerageUpdaPaymDeta = null;
             }
         }
 
         public DataRow GetMasterRow(Object paymentPlanID)
         {
-            BrokerageUpdaPaymDeta BrokerageUpdaPaymDeta = null;
+            BrokerageUpdaPaymDeta brokerageUpdaPaymDeta = null;
 
             try
             {
-                BrokerageUpdaPaymDeta = new BrokerageUpdaPaymDeta(dataLibrary);
+                brokerageUpdaPaymDeta = new BrokerageUpdaPaymDeta(dataLibrary);
 
-                return BrokerageUpdaPaymDeta.GetMasterRow(paymentPlanID);
+                return brokerageUpdaPaymDeta.GetMasterRow(paymentPlanID);
             }
             catch
             {
@@ -106,19 +106,19 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             finally
             {
-                BrokerageUpdaPaymDeta = null;
+                brokerageUpdaPaymDeta = null;
             }
         }
 
         public Boolean SaveMasterDetail(DataRow BrokerageUpdaPaymDetaRow, DataSet BrokerageUpdaPaymDetaData)
         {
-            BrokerageUpdaPaymDeta BrokerageUpdaPaymDeta = null;
+            BrokerageUpdaPaymDeta brokerageUpdaPaymDeta = null;
 
             try
             {
-                BrokerageUpdaPaymDeta = new BrokerageUpdaPaymDeta(dataLibrary);
+                brokerageUpdaPaymDeta = new BrokerageUpdaPaymDeta(dataLibrary);
 
-                return BrokerageUpdaPaymDeta.SaveMaster(BrokerageUpdaPaymDetaRow, BrokerageUpdaPaymDetaData);
+                return brokerageUpdaPaymDeta.SaveMaster(BrokerageUpdaPaymDetaRow, BrokerageUpdaPaymDetaData);
 
             }
             catch
@@ -127,19 +127,19 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             finally
             {
-                BrokerageUpdaPaymDeta = null;
+                brokerageUpdaPaymDeta = null;
             }
         }
 
         public DataTable GetMasterKeyData(String sortColumn)
         {
-            BrokerageUpdaPaymDeta BrokerageUpdaPaymDeta = null;
+            BrokerageUpdaPaymDeta brokerageUpdaPaymDeta = null;
 
             try
             {
-                BrokerageUpdaPaymDeta = new BrokerageUpdaPaymDeta(dataLibrary);
+                brokerageUpdaPaymDeta = new BrokerageUpdaPaymDeta(dataLibrary);
 
-                return BrokerageUpdaPaymDeta.GetMasterKeyData(sortColumn);
+                return brokerageUpdaPaymDeta.GetMasterKeyData(sortColumn);
             }
             catch
             {
@@ -147,19 +147,19 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             finally
             {
-                BrokerageUpdaPaymDeta = null;
+                brokerageUpdaPaymDeta = null;
             }
         }
 
         public Boolean DeleteMasterDetail(Object paymentPlanID)
         {
-            BrokerageUpdaPaymDeta BrokerageUpdaPaymDeta = null;
+            BrokerageUpdaPaymDeta brokerageUpdaPaymDeta = null;
 
             try
             {
-                BrokerageUpdaPaymDeta = new BrokerageUpdaPaymDeta(dataLibrary);
+                brokerageUpdaPaymDeta = new BrokerageUpdaPaymDeta(dataLibrary);
 
-                return BrokerageUpdaPaymDeta.DeleteMaster(paymentPlanID);
+                return brokerageUpdaPaymDeta.DeleteMaster(paymentPlanID);
 
             }
             catch
@@ -168,7 +168,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             finally
             {
-                BrokerageUpdaPaymDeta = null;
+                brokerageUpdaPaymDeta = null;
             }
             
         }

@@ -62,17 +62,17 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         internal DataRow GetMasterRow(object structID)
         {
             DataTable ImportTransactionFileStructMaster = null;
-            DataRow ImportTransactionFileStructMasterrow = null;
+            DataRow ImportTransactionFileStructMasterRow = null;
             try
             {
                 ImportTransactionFileStructMaster = dataLibrary.GetDataTable("EXEC " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spFileStructGetRow " + Convert.ToInt32(structID));
-                ImportTransactionFileStructMasterrow = ImportTransactionFileStructMaster.Rows.Count >= 1 ? ImportTransactionFileStructMaster.Rows[0] : ImportTransactionFileStructMaster.NewRow();
+                ImportTransactionFileStructMasterRow = ImportTransactionFileStructMaster.Rows.Count >= 1 ? ImportTransactionFileStructMaster.Rows[0] : ImportTransactionFileStructMaster.NewRow();
             }
             catch
             {
                 throw;
             }
-            return ImportTransactionFileStructMasterrow;
+            return ImportTransactionFileStructMasterRow;
         }
         /// <summary>
         /// Get Data for Detail from the server

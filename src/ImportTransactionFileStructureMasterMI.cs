@@ -47,8 +47,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         {
             try
             {
-                ImportTransactionFileStructureMI ImportTransactionFileStructureMI_ = new ImportTransactionFileStructureMI(this.dataLibrary);
-                return ImportTransactionFileStructureMI_.GetDetailData(insuID);
+                ImportTransactionFileStructureMI importTransactionFileStructureMI = new ImportTransactionFileStructureMI(this.dataLibrary);
+                return importTransactionFileStructureMI.GetDetailData(insuID);
             }
             catch
             {
@@ -60,8 +60,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         {
             try
             {
-                ImportTransactionFileStructureMI ImportTransactionFileStructureMI_ = new ImportTransactionFileStructureMI(this.dataLibrary);
-                return ImportTransactionFileStructureMI_.GetMasterRow(insuID);
+                ImportTransactionFileStructureMI importTransactionFileStructureMI = new ImportTransactionFileStructureMI(this.dataLibrary);
+                return importTransactionFileStructureMI.GetMasterRow(insuID);
             }
             catch
             {
@@ -73,8 +73,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         {
             try
             {
-                ImportTransactionFileStructureMI ImportTransactionFileStructureMI_ = new ImportTransactionFileStructureMI(this.dataLibrary);
-                return ImportTransactionFileStructureMI_.SaveMasterDetail(insurerRow, branchContactData);
+                ImportTransactionFileStructureMI importTransactionFileStructureMI = new ImportTransactionFileStructureMI(this.dataLibrary);
+                return importTransactionFileStructureMI.SaveMasterDetail(insurerRow, branchContactData);
             }
             catch
             {
@@ -86,8 +86,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         {
             try
             {
-                ImportTransactionFileStructureMI ImportTransactionFileStructureMI_ = new ImportTransactionFileStructureMI(this.dataLibrary);
-                return ImportTransactionFileStructureMI_.GetMasterKeyData(sortColumn);
+                ImportTransactionFileStructureMI importTransactionFileStructureMI = new ImportTransactionFileStructureMI(this.dataLibrary);
+                return importTransactionFileStructureMI.GetMasterKeyData(sortColumn);
             }
             catch
             {
@@ -99,8 +99,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         {
             try
             {
-                ImportTransactionFileStructureMI ImportTransactionFileStructureMI_ = new ImportTransactionFileStructureMI(this.dataLibrary);
-                return ImportTransactionFileStructureMI_.DeleteMasterDetail(insuID);
+                ImportTransactionFileStructureMI importTransactionFileStructureMI = new ImportTransactionFileStructureMI(this.dataLibrary);
+                return importTransactionFileStructureMI.DeleteMasterDetail(insuID);
             }
             catch
             {
@@ -112,8 +112,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         {
             try
             {
-                ImportTransactionFileStructureMI ImportTransactionFileStructureMI_ = new ImportTransactionFileStructureMI(this.dataLibrary);
-                return ImportTransactionFileStructureMI_.GetLookUpViewData(parameters);
+                ImportTransactionFileStructureMI importTransactionFileStructureMI = new ImportTransactionFileStructureMI(this.dataLibrary);
+                return importTransactionFileStructureMI.GetLookUpViewData(parameters);
             }
             catch
             {

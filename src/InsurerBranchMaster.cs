@@ -213,24 +213,21 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         {
             string strProc = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spInsuBranCheckIsDefault";
             int warning = 0;
-            int succeedingCount = 0;
 
             IDbDataParameter[] sqlParams = new IDbDataParameter[2];
-            DataSet dsAccountData = null;
+            DataSet dsIsDefault = null;
 
             try
             {
-                dsAccountData = new DataSet();
-
                 sqlParams[0] = new System.Data.SqlClient.SqlParameter("@InsuID", SqlDbType.TinyInt);
                 sqlParams[0].Value = insuID;
 
                 sqlParams[1] = new System.Data.SqlClient.SqlParameter("@BranID", SqlDbType.SmallInt);
                 sqlParams[1].Value = BranchID;
 
-                dsAccountData = dataLibrary.ExecuteDataset(trans, CommandType.StoredProcedure, strProc, sqlParams);
+                dsIsDefault = dataLibrary.ExecuteDataset(trans, CommandType.StoredProcedure, strProc, sqlParams);
 
-                warning = Convert.ToInt32(dsAccountData.Tables[0].Rows[0]["IsDefault"].ToString());
+                warning = Convert.ToInt32(dsIsDefault.Tables[0].Rows[0]["IsDefault"].ToString());
 
                 if (warning < 1)
                 {
@@ -248,7 +245,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             finally
             {
                 sqlParams = null;
-                dsAccountData = null;
+                dsIsDefault = null;
             }
         }
         private int SaveBranch(DataRow eachRow, IDbTransaction trans)

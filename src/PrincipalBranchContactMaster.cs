@@ -66,11 +66,11 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
         public bool DeleteMasterDetail(object branID)
         {
-            PrincipalBrokerBranchContact princiPalBroker = null;
+            PrincipalBrokerBranchContact principalBroker = null;
             try
             {
-                princiPalBroker = new PrincipalBrokerBranchContact(dataLibrary);
-                return princiPalBroker.DeleteMasterDetail(branID);
+                principalBroker = new PrincipalBrokerBranchContact(dataLibrary);
+                return principalBroker.DeleteMasterDetail(branID);
             }
             catch
             {
@@ -78,19 +78,19 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             finally
             {
-               princiPalBroker  = null;
+               principalBroker  = null;
             }
         }
 
         public DataSet GetDetailData(object processParameters)
         {
             DataSet data = null;
-            PrincipalBrokerBranchContact princiPalBroker = null;
+            PrincipalBrokerBranchContact principalBroker = null;
             try
             {
                 param = (ProcessParameters)processParameters;
-                princiPalBroker = new PrincipalBrokerBranchContact(dataLibrary);
-                data = princiPalBroker.GetDetailData(param);
+                principalBroker = new PrincipalBrokerBranchContact(dataLibrary);
+                data = principalBroker.GetDetailData(param);
                 return data;
             }
             catch
@@ -99,19 +99,19 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             finally
             {
-                princiPalBroker = null;
+                principalBroker = null;
             }
         }
 
         public DataRow GetMasterRow(object processParameters)
         {
-            PrincipalBrokerBranchContact princiPalBroker = null;
+            PrincipalBrokerBranchContact principalBroker = null;
             DataRow drData = null;
             try
             {
                 param = (ProcessParameters)processParameters;
-                princiPalBroker = new PrincipalBrokerBranchContact(dataLibrary);
-                drData = princiPalBroker.GetMasterRow(param);
+                principalBroker = new PrincipalBrokerBranchContact(dataLibrary);
+                drData = principalBroker.GetMasterRow(param);
                 
                 return drData;
             }
@@ -122,7 +122,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             finally
             {
                 
-                princiPalBroker = null;
+                principalBroker = null;
             }
         }
 
@@ -135,11 +135,11 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
         public bool SaveMasterDetail(DataRow currentRow, DataSet principalDetailData)
         {
-            PrincipalBrokerBranchContact princiPalBroker = null;
+            PrincipalBrokerBranchContact principalBroker = null;
             try
             {
-                princiPalBroker = new PrincipalBrokerBranchContact(dataLibrary);
-                return princiPalBroker.SaveMasterDetail(currentRow, principalDetailData);
+                principalBroker = new PrincipalBrokerBranchContact(dataLibrary);
+                return principalBroker.SaveMasterDetail(currentRow, principalDetailData);
             }
             catch
             {
@@ -147,7 +147,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             finally
             {
-                princiPalBroker = null;
+                principalBroker = null;
             }
         }
 

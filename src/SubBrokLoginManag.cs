@@ -62,19 +62,19 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                         orderBy = Convert.ToString(dbParameters.Item("OrderBy").Value);
 
 
-                    dataSet = (DataSet)dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetSubBrokLogiDeta " + pageNumber + "," + pageSize + ",'" + (orderBy ?? "").Replace("'", "''") + "','" + (whereCondition ?? "").Replace("'", "''") + "'");
+                    dataSet = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetSubBrokLogiDeta " + pageNumber + "," + pageSize + ",'" + (orderBy ?? "").Replace("'", "''") + "','" + (whereCondition ?? "").Replace("'", "''") + "'");
                 }
                 else if (dbParameters.Item("Value").Value.ToString() == "GetSBLoginInfo")
                 {
                     string saleChanIDs = Convert.ToString(dbParameters.Item("SaleChanIDs").Value);
-                    dataSet = (DataSet)dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetSBLoginInfo" + "'" + (saleChanIDs ?? "").Replace("'", "''") + "'");
+                    dataSet = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetSBLoginInfo'" + (saleChanIDs ?? "").Replace("'", "''") + "'");
                 }
 
                 else if (dbParameters.Item("Value").Value.ToString() == "ValidateData")
                 {
 
                     string saleChanIDs = Convert.ToString(dbParameters.Item("SaleChanIDs").Value);
-                    dataSet = (DataSet)dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spValidateSBLogin" + "'" + (saleChanIDs ?? "").Replace("'", "''") + "'");
+                    dataSet = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spValidateSBLogin'" + (saleChanIDs ?? "").Replace("'", "''") + "'");
                 }
             }
             catch (SqlException)
@@ -97,53 +97,53 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         /// Saves the master data
         /// </summary>
         /// <param name="RowType">Row that holds the type of the action</param>
-        /// <param name="dsSubBrokLogiManang">Logins to save</param>
+        /// <param name="dsSubBrokLogiManag">Logins to save</param>
         /// <returns>True if successful save</returns>
-        internal bool SaveMaster(DataRow RowType,DataSet dsSubBrokLogiManang)
+        internal bool SaveMaster(DataRow RowType,DataSet dsSubBrokLogiManag)
         {
             bool success = false;
             bool result = false;
             string sqlText = "";
             string errorCode = "";
-            IDbDataParameter[] results = null;
+            IDbDataParameter[] parameters = null;
             IDbTransaction transaction = null;
             IDbConnection conn=null;
             Bralerio.AppServices.Exception.ErrorCollection errors = null;
-            bool trans = false;
+            bool rollback = false;
 
             try
             {
                 if (RowType["Type"].ToString() == "CreateLogin")
                 {
-                    if (dsSubBrokLogiManang.Tables[0].Rows.Count > 0)
+                    if (dsSubBrokLogiManag.Tables[0].Rows.Count > 0)
                     {
-                        for (int v = 0; v < dsSubBrokLogiManang.Tables[0].Rows.Count; v++)
+                        for (int i = 0; i < dsSubBrokLogiManag.Tables[0].Rows.Count; i++)
                         {
                             sqlText = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spSaveSBLoginDeta";
-                            results = new IDbDataParameter[9];
-                            results[0] = new SqlParameter("@IFAID", SqlDbType.Int);
-                            results[1] = new SqlParameter("@UserName", SqlDbType.VarChar);
-                            results[2] = new SqlParameter("@Password", SqlDbType.VarChar);
-                            results[3] = new SqlParameter("@IsActive", SqlDbType.Int);
-                            results[4] = new SqlParameter("@FullName", SqlDbType.VarChar);
-                            results[5] = new SqlParameter("@MobiNumb", SqlDbType.VarChar);
-                            results[6] = new SqlParameter("@SaleChanID", SqlDbType.VarChar);
-                            results[7] = new SqlParameter("@SBUserID", SqlDbType.VarChar);
-                            results[8] = new SqlParameter("@Type", SqlDbType.VarChar);
+                            parameters = new IDbDataParameter[9];
+                            parameters[0] = new SqlParameter("@IFAID", SqlDbType.Int);
+                            parameters[1] = new SqlParameter("@UserName", SqlDbType.VarChar);
+                            parameters[2] = new SqlParameter("@Password", SqlDbType.VarChar);
+                            parameters[3] = new SqlParameter("@IsActive", SqlDbType.Int);
+                            parameters[4] = new SqlParameter("@FullName", SqlDbType.VarChar);
+                            parameters[5] = new SqlParameter("@MobiNumb", SqlDbType.VarChar);
+                            parameters[6] = new SqlParameter("@SaleChanID", SqlDbType.VarChar);
+                            parameters[7] = new SqlParameter("@SBUserID", SqlDbType.VarChar);
+                            parameters[8] = new SqlParameter("@Type", SqlDbType.VarChar);
 
-                                results[0].Value = dsSubBrokLogiManang.Tables[0].Columns["IFAID"].DefaultValue;
-                                results[1].Value = dsSubBrokLogiManang.Tables[0].Rows[v]["EmaiID"];
-                                results[2].Value = dsSubBrokLogiManang.Tables[0].Rows[v]["SetPassword"];
-                                results[3].Value = 1;
-                                results[4].Value = dsSubBrokLogiManang.Tables[0].Rows[v]["ChanName"];
-                                results[5].Value = dsSubBrokLogiManang.Tables[0].Rows[v]["SubBrokMobNo"];
-                                results[6].Value = dsSubBrokLogiManang.Tables[0].Rows[v]["SaleChanID"];
-                                results[7].Value = dsSubBrokLogiManang.Tables[0].Rows[v]["SBUserID"];
-                                results[8].Value = dsSubBrokLogiManang.Tables[0].Columns["Type"].DefaultValue;
+                                parameters[0].Value = dsSubBrokLogiManag.Tables[0].Columns["IFAID"].DefaultValue;
+                                parameters[1].Value = dsSubBrokLogiManag.Tables[0].Rows[i]["EmaiID"];
+                                parameters[2].Value = dsSubBrokLogiManag.Tables[0].Rows[i]["SetPassword"];
+                                parameters[3].Value = 1;
+                                parameters[4].Value = dsSubBrokLogiManag.Tables[0].Rows[i]["ChanName"];
+                                parameters[5].Value = dsSubBrokLogiManag.Tables[0].Rows[i]["SubBrokMobNo"];
+                                parameters[6].Value = dsSubBrokLogiManag.Tables[0].Rows[i]["SaleChanID"];
+                                parameters[7].Value = dsSubBrokLogiManag.Tables[0].Rows[i]["SBUserID"];
+                                parameters[8].Value = dsSubBrokLogiManag.Tables[0].Columns["Type"].DefaultValue;
 
                                 conn = dataLibrary.GetConnection();
                                 transaction = conn.BeginTransaction();
-                                result = Convert.ToBoolean(dataLibrary.ExecuteNonQuery(transaction, CommandType.StoredProcedure, sqlText, results));
+                                result = Convert.ToBoolean(dataLibrary.ExecuteNonQuery(transaction, CommandType.StoredProcedure, sqlText, parameters));
                                 if (!result)
                                     break;
                                 transaction.Commit();
@@ -152,19 +152,19 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 }
                 else if (RowType["Type"].ToString() == "SuspendLogin")
                 {
-                    if (dsSubBrokLogiManang.Tables[0].Rows.Count > 0)
+                    if (dsSubBrokLogiManag.Tables[0].Rows.Count > 0)
                     {
-                        for (int b = 0; b < dsSubBrokLogiManang.Tables[0].Rows.Count; b++)
+                        for (int i = 0; i < dsSubBrokLogiManag.Tables[0].Rows.Count; i++)
                         {
                             sqlText = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spSuspendSBLogin";
-                            results = new IDbDataParameter[1];
-                            results[0] = new SqlParameter("@SaleChanID", SqlDbType.VarChar);
+                            parameters = new IDbDataParameter[1];
+                            parameters[0] = new SqlParameter("@SaleChanID", SqlDbType.VarChar);
 
-                                results[0].Value = dsSubBrokLogiManang.Tables[0].Rows[b]["SaleChanID"];
+                                parameters[0].Value = dsSubBrokLogiManag.Tables[0].Rows[i]["SaleChanID"];
 
                                 conn = dataLibrary.GetConnection();
                                 transaction = conn.BeginTransaction();
-                                result = Convert.ToBoolean(dataLibrary.ExecuteNonQuery(transaction, CommandType.StoredProcedure, sqlText, results));
+                                result = Convert.ToBoolean(dataLibrary.ExecuteNonQuery(transaction, CommandType.StoredProcedure, sqlText, parameters));
                                 if (!result)
                                     break;
                                 transaction.Commit();
@@ -179,7 +179,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 //if reult is false, collect error number and roll back to skip save
                 if (!result)
                 {
-                    errorCode = results != null && results.Length > ERROR_MESSAGE ? Convert.ToString(results[ERROR_MESSAGE].Value) : "";
+                    errorCode = parameters != null && parameters.Length > ERROR_MESSAGE ? Convert.ToString(parameters[ERROR_MESSAGE].Value) : "";
 
                     errors = new Bralerio.AppServices.Exception.ErrorCollection();
 
@@ -195,29 +195,29 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             catch (Bralerio.AppServices.Exception.Exception)
             {
-                trans = true;
+                rollback = true;
                 throw;
             }
             catch (SqlException)                           //Exceptions are thrown to business services layer.
             {                                              //BLL will check for specified constraint violations
-                trans = true;                              //and if not, will pass back to the presentation layer
+                rollback = true;                           //and if not, will pass back to the presentation layer
                 throw;
             }
             catch (OleDbException)
             {
-                trans = true;
+                rollback = true;
                 throw;
             }
             catch
             {
-                trans = true;                              //Exceptions are thrown to business services layer.
+                rollback = true;                           //Exceptions are thrown to business services layer.
                 throw;                                     //BLL will check for specified constraint violations
             }                                              //and if not, will pass back to the presentation layer                    
             finally
             {
-                if (trans && transaction != null)
+                if (rollback && transaction != null)
                     transaction.Rollback();
-                results = null;
+                parameters = null;
             }
 
 
@@ -236,7 +236,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             IDbConnection conn = null;
             string sqlText = "";
             bool success = false;
-            bool trans = false;
+            bool rollback = false;
 
             try
             {
@@ -249,22 +249,22 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             catch (SqlException)
             {
-                trans = true;
+                rollback = true;
                 throw;
             }
             catch (OleDbException)
             {
-                trans = true;
+                rollback = true;
                 throw;
             }
             catch
             {
-                trans = true;
+                rollback = true;
                 throw;
             }
             finally
             {
-                if (trans && transaction != null)
+                if (rollback && transaction != null)
                 {
                     transaction.Rollback();
                 }

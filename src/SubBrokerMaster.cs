@@ -57,11 +57,11 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         /// </returns>
         public DataSet GetDetailData(object subBrokerID)
         {
-            SubBroker paDetail = null;
+            SubBroker subBroker = null;
             try
             {
-                paDetail = new SubBroker(dataLibrary);
-                return paDetail.GetDetailData(subBrokerID);
+                subBroker = new SubBroker(dataLibrary);
+                return subBroker.GetDetailData(subBrokerID);
             }
             catch
             {
@@ -69,7 +69,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             finally
             {
-                paDetail = null;
+                subBroker = null;
             }
         }
 

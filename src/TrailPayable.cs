@@ -46,7 +46,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             try
             {
                 sortBy = "'" + (orderByColumn.Trim() != "" ? "["+orderByColumn.Replace("'", "''")+"]" : "") + "'";
-                masterKeyTable = (DataTable)dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner
+                masterKeyTable = dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner
                     + ".spTrailPayableGetKeyRows "+sortBy);
             }
             catch (SqlException)
@@ -76,7 +76,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             DataRow dataRow = null;
             try
             {
-               dataTable = (DataTable)dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner
+               dataTable = dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner
                     + ".spTrailPayableGetRow " + Convert.ToInt32(trailPayableID));
                dataRow = dataTable.Rows.Count >= 1 ? dataTable.Rows[0] : dataTable.NewRow();
             }
@@ -108,7 +108,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             try
             {
                 dataSet = new DataSet();
-                TrailPayableDetailTable = (DataTable)dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." 
+                TrailPayableDetailTable = dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." 
                     + DBSettings.DBObjectOwner + ".spTrailPayableDetailGet " + Convert.ToInt32 (trailPayableID) );
                 TrailPayableDetailTable.TableName = "TrailPayableData";
                 dataSet.Tables.Add(TrailPayableDetailTable);
@@ -142,12 +142,12 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             string sqlText = "";
             string message = "";
             int applyOn;
-            IDbDataParameter[] results = null;
+            IDbDataParameter[] parameters = null;
             IDbTransaction transaction = null;
             IDbConnection conn;
             DataTable trailPayableDetailTbl = null;
             ErrorCollection errors = null;
-            bool trans = false;
+            bool rollback = false;
 
             try
             {
@@ -156,52 +156,51 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                 sqlText = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spTrailPayableSave";
                 trailPayableID = Convert.ToInt32(DBLibrary.IsNull(trailPayableRow["TraiCommPayaID"], typeof(int)));
-                trailPayableID = Convert.ToInt32(trailPayableRow["TraiCommPayaID"] == DBNull.Value ? 0 : trailPayableRow["TraiCommPayaID"]);
                 applyOn = Convert.ToInt16( trailPayableRow["ApplyOn"] );
 
-                results = new IDbDataParameter[9];
+                parameters = new IDbDataParameter[9];
 
-				results[0] = new SqlParameter("@amcID", SqlDbType.Int);
-                results[0].Value = trailPayableRow["AMCID"];
+				parameters[0] = new SqlParameter("@amcID", SqlDbType.Int);
+                parameters[0].Value = trailPayableRow["AMCID"];
 
-                results[1] = new SqlParameter("@applyOn", SqlDbType.Int);
-                results[1].Value = applyOn;
+                parameters[1] = new SqlParameter("@applyOn", SqlDbType.Int);
+                parameters[1].Value = applyOn;
 
-                results[2] = new SqlParameter("@fundID", SqlDbType.Int);
-                results[2].Value = applyOn == 0 ? trailPayableRow["FundID"] : DBNull.Value;
+                parameters[2] = new SqlParameter("@fundID", SqlDbType.Int);
+                parameters[2].Value = applyOn == 0 ? trailPayableRow["FundID"] : DBNull.Value;
 
-                results[3] = new SqlParameter("@fundSubCateID", SqlDbType.Int);
-                results[3].Value = applyOn == 1 ? trailPayableRow["FundSubCateID"] : DBNull.Value;
+                parameters[3] = new SqlParameter("@fundSubCateID", SqlDbType.Int);
+                parameters[3].Value = applyOn == 1 ? trailPayableRow["FundSubCateID"] : DBNull.Value;
 
-                results[4] = new SqlParameter("@saleChanGrouID", SqlDbType.TinyInt);
-                results[4].Value = trailPayableRow["SaleChanGrouID"];
+                parameters[4] = new SqlParameter("@saleChanGrouID", SqlDbType.TinyInt);
+                parameters[4].Value = trailPayableRow["SaleChanGrouID"];
 
-                results[5] = new SqlParameter("@withEffeFrom", SqlDbType.SmallDateTime);
-                results[5].Value = trailPayableRow["WithEffeFrom"];
+                parameters[5] = new SqlParameter("@withEffeFrom", SqlDbType.SmallDateTime);
+                parameters[5].Value = trailPayableRow["WithEffeFrom"];
 
-                results[6] = new SqlParameter("@userID", SqlDbType.Int);
-                results[6].Value = trailPayableRow["ModiBy"];
+                parameters[6] = new SqlParameter("@userID", SqlDbType.Int);
+                parameters[6].Value = trailPayableRow["ModiBy"];
 
 
-                results[7] = new SqlParameter("@trailCommPayaID", SqlDbType.Int);
-                results[7].Direction = ParameterDirection.InputOutput;
-                results[7].Value = trailPayableID;
+                parameters[7] = new SqlParameter("@trailCommPayaID", SqlDbType.Int);
+                parameters[7].Direction = ParameterDirection.InputOutput;
+                parameters[7].Value = trailPayableID;
 
-                results[8] = new SqlParameter("@message", SqlDbType.VarChar,160);
-                results[8].Direction = ParameterDirection.InputOutput;
-                results[8].Value = DBNull.Value;
+                parameters[8] = new SqlParameter("@message", SqlDbType.VarChar,160);
+                parameters[8].Direction = ParameterDirection.InputOutput;
+                parameters[8].Value = DBNull.Value;
 
 
                 conn = dataLibrary.GetConnection();
                 transaction = conn.BeginTransaction();
 
 
-                result = Convert.ToBoolean(dataLibrary.ExecuteNonQuery(transaction, CommandType.StoredProcedure, sqlText, results));
+                result = Convert.ToBoolean(dataLibrary.ExecuteNonQuery(transaction, CommandType.StoredProcedure, sqlText, parameters));
 
                 //collect the message returned by the procedure
                 if (result)
                 {
-                    message =  Convert.ToString( results[8].Value );
+                    message =  Convert.ToString( parameters[8].Value );
                     errors.Add(message);
                 }
 
@@ -213,7 +212,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                 // Save detail records
 
-                trailPayableID = Convert.ToInt32( results[7].Value );
+                trailPayableID = Convert.ToInt32( parameters[7].Value );
                 trailPayableDetailTbl = trailPayableDetailSet.Tables["TrailPayableData"];
                 SaveTrailPayableDetail(trailPayableID, trailPayableDetailTbl, transaction);
 
@@ -224,31 +223,31 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             catch (Bralerio.AppServices.Exception.Exception)
             {
-                trans = true;
+                rollback = true;
                 throw;
             }
             catch (SqlException)                              //Exception are thrown to business services layer.
             {                                                 //BLL will check for specified constraint violations
-                trans = true;                                 //and if not, will pass back to the presentation layer
+                rollback = true;                              //and if not, will pass back to the presentation layer
                 throw;
             }
             catch (OleDbException)
             {
-                trans = true;
+                rollback = true;
                 throw;
             }
             catch
             {
-                trans = true;                                 //Exception are thrown to business services layer.
+                rollback = true;                              //Exception are thrown to business services layer.
                 throw;                                        //BLL will check for specified constraint violations
             }                                                 //and if not, will pass back to the presentation layer     
             finally
             {
-                if (trans && transaction != null)
+                if (rollback && transaction != null)
                 {
                     transaction.Rollback();
                 }
-                results = null;
+                parameters = null;
                 trailPayableDetailTbl = null;
             }
             return success;
@@ -314,33 +313,33 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             catch
             {
-                throw;                                        //Exception are thrown to business services layer.
-            }                                                 //BLL will check for specified constraint violations
+                throw;
+            }
             finally
             {
                 paras = null;
             }
-        }                                            //and if not, will pass back to the presentation layer            
+        }
 
 
         /// <summary>
         /// Deletes TrailPayable master and detail tables records from the database
         /// </summary>
-        /// <param name="trailReceivableID">Primary key of master row to delete</param>
+        /// <param name="trailPayableID">Primary key of master row to delete</param>
         /// <returns></returns>
-        internal bool DeleteMaster(object trailReceivableID)
+        internal bool DeleteMaster(object trailPayableID)
         {
             IDbTransaction transaction = null;
             IDbConnection conn;
             string sqlText = "";
 
             bool success = false;
-            bool trans = false;
+            bool rollback = false;
 
             try
             {
                 sqlText = "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "."
-                    + DBSettings.DBObjectOwner + ".spTrailPayableDelete " + trailReceivableID;
+                    + DBSettings.DBObjectOwner + ".spTrailPayableDelete " + trailPayableID;
 
                 conn = dataLibrary.GetConnection();
                 transaction = conn.BeginTransaction();
@@ -350,22 +349,22 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             catch (SqlException)
             {
-                trans = true;
+                rollback = true;
                 throw;
             }
             catch (OleDbException)
             {
-                trans = true;
+                rollback = true;
                 throw;
             }
             catch
             {
-                trans = true;
+                rollback = true;
                 throw;
             }
             finally
             {
-                if (trans && transaction != null)
+                if (rollback && transaction != null)
                 {
                     transaction.Rollback();
                 }

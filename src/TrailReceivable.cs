@@ -29,13 +29,13 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
         internal DataTable GetMasterKeyData(string orderByColumn)
         {
-            DataTable DataTable = null;
+            DataTable dataTable = null;
             string orderBy = "";
             try
             {
                 orderBy = "'" + (orderByColumn.Trim() != "" ? "[" + orderByColumn.Replace("'", "''") + "]" : "") + "'";
-                DataTable = dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spTrailReceivableGetKeyRows " + orderBy);
-                return DataTable;
+                dataTable = dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spTrailReceivableGetKeyRows " + orderBy);
+                return dataTable;
             }
             catch (SqlException e)
             {
@@ -53,12 +53,12 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         
         internal DataRow GetMasterRow(object trailReceivableID)
         {
-            DataTable DataTable = null;
-            DataRow DataRow = null;            
+            DataTable dataTable = null;
+            DataRow dataRow = null;            
             try
             {
-                DataTable = dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spTrailReceivableGetRow " + Convert.ToInt32(trailReceivableID));
-                DataRow = DataTable.Rows.Count >= 1 ? DataTable.Rows[0] : DataTable.NewRow();
+                dataTable = dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spTrailReceivableGetRow " + Convert.ToInt32(trailReceivableID));
+                dataRow = dataTable.Rows.Count >= 1 ? dataTable.Rows[0] : dataTable.NewRow();
             }
             catch (SqlException e)
             {
@@ -73,19 +73,19 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 throw;
             }
 
-            return DataRow;
+            return dataRow;
         }
         
         internal DataSet GetDetailData(object trailReceivableID)
         {
-            DataTable DataTable = null;
-            DataSet DataSet = null;
+            DataTable dataTable = null;
+            DataSet dataSet = null;
             try
             {
-                DataSet = new DataSet();
-                DataTable = dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spTrailReceivableDetailGet " + Convert.ToInt32(trailReceivableID));
-                DataTable.TableName = "TrailReceivableData";
-                DataSet.Tables.Add(DataTable);
+                dataSet = new DataSet();
+                dataTable = dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spTrailReceivableDetailGet " + Convert.ToInt32(trailReceivableID));
+                dataTable.TableName = "TrailReceivableData";
+                dataSet.Tables.Add(dataTable);
             }
             catch (SqlException e)
             {
@@ -99,7 +99,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             {
 				throw;
             }
-            return DataSet;
+            return dataSet;
         }
 
         internal bool SaveMaster(DataRow trailReceivableRow, DataSet trailReceivableDetailData)
@@ -122,15 +122,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 procName = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spTrailReceivableSave";
 
                 trailReceivableID = Convert.ToInt32(DBLibrary.IsNull(trailReceivableRow["TraiCommReceID"], typeof(int)));
-
-                if (trailReceivableRow["TraiCommReceID"] == DBNull.Value)
-                {
-                    trailReceivableID = 0;
-                }
-                else
-                {
-                    trailReceivableID = Convert.ToInt32(trailReceivableRow["TraiCommReceID"]);
-                }
 
                 parameters = new SqlParameter[7];
                 parameters[0] = new SqlParameter("@fundID", SqlDbType.Int);

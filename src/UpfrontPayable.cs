@@ -52,16 +52,16 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
         internal DataSet GetDetailData(object upfrBrokPayaID)
         {
-            DataTable DataTable = null;
-            DataSet DataSet = null;
+            DataTable dataTable = null;
+            DataSet dataSet = null;
 
             try
             {
-                DataSet = new DataSet();
-                DataTable = dataLibrary.GetDataTable(DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spUpfrontPayableDetailGetRow " + Convert.ToInt32(upfrBrokPayaID));
-                DataTable.TableName = "UpfrontPayableDetail";
-                DataSet.Tables.Add(DataTable);
-                return DataSet;
+                dataSet = new DataSet();
+                dataTable = dataLibrary.GetDataTable(DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spUpfrontPayableDetailGetRow " + Convert.ToInt32(upfrBrokPayaID));
+                dataTable.TableName = "UpfrontPayableDetail";
+                dataSet.Tables.Add(dataTable);
+                return dataSet;
             }
             catch (SqlException e)
             {
@@ -78,13 +78,13 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         }
         internal DataRow GetMasterRow(object upfrBrokPayaID)
         {
-            DataTable DataTable = null;
+            DataTable dataTable = null;
 
             try
             {
-                DataTable = dataLibrary.GetDataTable(DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spUpfrontPayableGetRow " + Convert.ToInt32(upfrBrokPayaID == DBNull.Value ? 0 : upfrBrokPayaID));
+                dataTable = dataLibrary.GetDataTable(DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spUpfrontPayableGetRow " + Convert.ToInt32(upfrBrokPayaID == DBNull.Value ? 0 : upfrBrokPayaID));
 
-                return DataTable.Rows.Count > 0 ? DataTable.Rows[0] : DataTable.NewRow();
+                return dataTable.Rows.Count > 0 ? dataTable.Rows[0] : dataTable.NewRow();
             }
             catch (SqlException e)
             {
@@ -123,28 +123,28 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 applyOn = Convert.ToInt16(upfrontPayableRow["APPLYON"]);
 
                 parameters = new SqlParameter[13];
-                parameters[0] = new SqlParameter("@upfrBrokPayaID", SqlDbType.Int);
-                parameters[0].Direction = ParameterDirection.InputOutput;
-                parameters[0].Value = upfrontPayableID;
-                parameters[1] = new SqlParameter("@amcID", SqlDbType.Int);
-                parameters[1].Value = upfrontPayableRow["AMCID"];
-                parameters[2] = new SqlParameter("@applyOn", SqlDbType.Int);
-                parameters[2].Value = applyOn;
-                parameters[3] = new SqlParameter("@fundID", SqlDbType.Int);
-                parameters[3].Value = applyOn == 0 ? upfrontPayableRow["FUNDID"] : DBNull.Value;
-                parameters[4] = new SqlParameter("@fundSubCateID", SqlDbType.Int);
-                parameters[4].Value = applyOn == 1 ? upfrontPayableRow["FUNDSUBCATEID"] : DBNull.Value;
-                parameters[5] = new SqlParameter("@saleChanGrouID", SqlDbType.SmallInt);
-                parameters[5].Value = upfrontPayableRow["SaleChanGrouID"];
-                parameters[6] = new SqlParameter("@effFrom", SqlDbType.SmallDateTime);
-                parameters[6].Value = upfrontPayableRow["WithEffeFrom"];
-                parameters[7] = new SqlParameter("@calcOn", SqlDbType.SmallInt);
-                parameters[7].Value = upfrontPayableRow["CalcOn"];
-                parameters[8] = new SqlParameter("@modiBy", SqlDbType.Int);
-                parameters[8].Value = upfrontPayableRow["ModiBy"];
-                parameters[9] = new SqlParameter("@message", SqlDbType.VarChar, 170);
-                parameters[9].Direction = ParameterDirection.InputOutput;
-                parameters[9].Value = DBNull.Value;
+                parameters[UPFRONT_PAYABLE_ID] = new SqlParameter("@upfrBrokPayaID", SqlDbType.Int);
+                parameters[UPFRONT_PAYABLE_ID].Direction = ParameterDirection.InputOutput;
+                parameters[UPFRONT_PAYABLE_ID].Value = upfrontPayableID;
+                parameters[AMC_ID] = new SqlParameter("@amcID", SqlDbType.Int);
+                parameters[AMC_ID].Value = upfrontPayableRow["AMCID"];
+                parameters[APPLY_ON] = new SqlParameter("@applyOn", SqlDbType.Int);
+                parameters[APPLY_ON].Value = applyOn;
+                parameters[FUND_ID] = new SqlParameter("@fundID", SqlDbType.Int);
+                parameters[FUND_ID].Value = applyOn == 0 ? upfrontPayableRow["FUNDID"] : DBNull.Value;
+                parameters[FUNDSUBCATE_ID] = new SqlParameter("@fundSubCateID", SqlDbType.Int);
+                parameters[FUNDSUBCATE_ID].Value = applyOn == 1 ? upfrontPayableRow["FUNDSUBCATEID"] : DBNull.Value;
+                parameters[SALECHANNEL_GROUP_ID] = new SqlParameter("@saleChanGrouID", SqlDbType.SmallInt);
+                parameters[SALECHANNEL_GROUP_ID].Value = upfrontPayableRow["SaleChanGrouID"];
+                parameters[EFFECTIVE_FROM] = new SqlParameter("@effFrom", SqlDbType.SmallDateTime);
+                parameters[EFFECTIVE_FROM].Value = upfrontPayableRow["WithEffeFrom"];
+                parameters[CALC_ON] = new SqlParameter("@calcOn", SqlDbType.SmallInt);
+                parameters[CALC_ON].Value = upfrontPayableRow["CalcOn"];
+                parameters[MODIFY_BY] = new SqlParameter("@modiBy", SqlDbType.Int);
+                parameters[MODIFY_BY].Value = upfrontPayableRow["ModiBy"];
+                parameters[ERROR_MESSAGE] = new SqlParameter("@message", SqlDbType.VarChar, 170);
+                parameters[ERROR_MESSAGE].Direction = ParameterDirection.InputOutput;
+                parameters[ERROR_MESSAGE].Value = DBNull.Value;
 
                 parameters[BROK_TYPE] = new SqlParameter("@brokType", SqlDbType.SmallInt);
                 parameters[BROK_TYPE].Value = upfrontPayableRow["BrokType"];
@@ -163,7 +163,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                 if (returnValue)
                 {
-                    messageText = Convert.ToString(parameters[9].Value);
+                    messageText = Convert.ToString(parameters[ERROR_MESSAGE].Value);
                     er = new Bralerio.AppServices.Exception.ErrorCollection();
                     er.Add(messageText);
                 }
@@ -173,7 +173,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     throw new Bralerio.AppServices.Exception.Exception(er);
                 }
 
-                upfrontPayableID = Convert.ToInt32(parameters[0].Value);
+                upfrontPayableID = Convert.ToInt32(parameters[UPFRONT_PAYABLE_ID].Value);
                 upfrontPayableDataTable = upfrontPayableData.Tables["UpfrontPayableDetail"];
                 SaveDetail(upfrontPayableID, isAddMode, upfrontPayableDataTable, trans);
 
@@ -236,13 +236,13 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                 procName = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spUpfrontPayableDetailSave ";
 
-                foreach (DataRow DataRow in upfrontPayableDetailTable.Rows)
+                foreach (DataRow dataRow in upfrontPayableDetailTable.Rows)
                 {
                     parameters[0].Value = upfrontPayableID;
-                    parameters[1].Value = DataRow["TranTypeID"];
-                    parameters[2].Value = DataRow["StarApplAmou"];
-                    parameters[3].Value = DataRow["EndApplAmou"];
-                    parameters[4].Value = DataRow["BrokRate"];
+                    parameters[1].Value = dataRow["TranTypeID"];
+                    parameters[2].Value = dataRow["StarApplAmou"];
+                    parameters[3].Value = dataRow["EndApplAmou"];
+                    parameters[4].Value = dataRow["BrokRate"];
 
                     dataLibrary.ExecuteNonQuery(trans, CommandType.StoredProcedure, procName, parameters);
                 }
