@@ -168,12 +168,11 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         private int SaveCommissionMaster(DataRow CommissionRow, IDbTransaction trans)
         {
             DateTime EndDate = Convert.ToDateTime("06/06/2079");
-            DateTime startDate = DateTime.Today;
-            DateTime endDate = DateTime.Today;
+            DateTime firstWefDate = DateTime.Today;
+            DateTime lastWefDate = DateTime.Today;
             string storedProc = "";
             int commissionId = 0;
             int getCommCount = 0;
-            int result = 0;
 
             try
             {
@@ -193,19 +192,19 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 }
                 else
                 {
-                    startDate = (DateTime)dataLibrary.ExecuteScalar(trans, CommandType.Text, "Select (Min(wefDate)) from " +
+                    firstWefDate = (DateTime)dataLibrary.ExecuteScalar(trans, CommandType.Text, "Select (Min(wefDate)) from " +
                         DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXCommRateMast Where ProdID =" +
                         SqlNumeric(CommissionRow["ProdID"]) + (CommissionRow["CommID"] == DBNull.Value ? "" : " and CommID <> " + SqlNumeric(CommissionRow["CommID"])));
-                    if (DateTime.Compare(Convert.ToDateTime(CommissionRow["wefDate"]), Convert.ToDateTime(startDate)) == -1)
+                    if (DateTime.Compare(Convert.ToDateTime(CommissionRow["wefDate"]), firstWefDate) == -1)
                     {
-                        EndDate = startDate.AddDays(-1);
+                        EndDate = firstWefDate.AddDays(-1);
                     }
                     else
                     {
-                        endDate = (DateTime)dataLibrary.ExecuteScalar(trans, CommandType.Text, "Select (Max(wefDate)) from " +
+                        lastWefDate = (DateTime)dataLibrary.ExecuteScalar(trans, CommandType.Text, "Select (Max(wefDate)) from " +
                             DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXCommRateMast Where ProdID =" +
                             SqlNumeric(CommissionRow["ProdID"]) + (CommissionRow["CommID"] == DBNull.Value ? "" : " and CommID <> " + SqlNumeric(CommissionRow["CommID"])));
-                        if (DateTime.Compare(Convert.ToDateTime(endDate), Convert.ToDateTime(CommissionRow["wefDate"])) == -1)
+                        if (DateTime.Compare(lastWefDate, Convert.ToDateTime(CommissionRow["wefDate"])) == -1)
                         {
                             EndDate = Convert.ToDateTime("06/06/2079");
                             dataLibrary.ExecuteNonQuery(trans, CommandType.Text, "Update " +
@@ -251,7 +250,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 paramSave[0].Value = CommissionRow["ProdID"];
                 paramSave[1].Value = CommissionRow["InsuID"];
                 paramSave[2].Value = Convert.ToDateTime(CommissionRow["wefDate"]).ToString("dd/MMM/yyyy");
-                paramSave[3].Value = Convert.ToDateTime(EndDate).ToString("dd/MMM/yyyy");
+                paramSave[3].Value = EndDate.ToString("dd/MMM/yyyy");
                 CommissionRow["EndDate"] = EndDate;
                 paramSave[4].Value = CommissionRow["TermFrom"];
                 paramSave[5].Value = CommissionRow["TermTo"];
@@ -340,7 +339,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             {
                 conn = dataLibrary.GetConnection();
 
-                commissionRow = GetMasterRow(Convert.ToInt32(commissionID));
+                commissionRow = GetMasterRow(commissionID);
 
                 trans = conn.BeginTransaction();
 
@@ -378,7 +377,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         /// <param name="CommissionRow"></param>
         private void ResetEndDate(IDbTransaction trans, DataRow CommissionRow)
         {
-            DataTable dt = new DataTable();
+            DataTable dt = null;
             StringBuilder sqlQuery = new StringBuilder();
             StringBuilder sqlWhere = new StringBuilder();
 
@@ -488,7 +487,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             {
                 DateTime startDate = DateTime.Today;
                 DateTime endDate = DateTime.Today;
-                DateTime dodeleteWEFDate = Convert.ToDateTime(CommissionRow["wefDate"]);
                 int DbCommID = 0;
                 for (int intCount = 0; intCount < dt.Rows.Count; intCount++)
                 {
@@ -521,7 +519,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             StringBuilder sbRecords = new StringBuilder();
             DataRow[] drDetails;
             DataTable dtPolicies;
-            double commissionRate = 0, newCommAmt = 0;
+            double commissionAmount = 0, newCommRate = 0;
             bool isTolerable;
             CalculatorMI calMI=null;
 
@@ -544,26 +542,26 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     {
                         if (drRow["TranType"].ToString() == "T") //Top Up Premium
                         {
-                            commissionRate = Convert.ToDouble(drRow["Premium"]) * (Convert.ToDouble(masterRow["TopUpRate"]) / 100);
+                            commissionAmount = Convert.ToDouble(drRow["Premium"]) * (Convert.ToDouble(masterRow["TopUpRate"]) / 100);
                         }
                         else //Regular Premium
                         {
                             drDetails = detailsTable.Select("PoliYearFrom<=" + drRow["PoliYear"] + " AND PoliYearTo>=" + drRow["PoliYear"]);
                             if (drDetails.Length == 0)
                             { continue; }
-                            commissionRate = Convert.ToDouble(drRow["Premium"]) * (Convert.ToDouble(drDetails[0]["CommRate"]) / 100);
+                            commissionAmount = Convert.ToDouble(drRow["Premium"]) * (Convert.ToDouble(drDetails[0]["CommRate"]) / 100);
                         }
 
-                        isTolerable = IsCommissionTolerable(commissionRate, Convert.ToDouble(drRow["CommReceived"]), Convert.ToDouble(drRow["CommToleAmou"]), Convert.ToBoolean(drRow["IsPlusTole"]), Convert.ToBoolean(drRow["IsMinuTole"]));
+                        isTolerable = IsCommissionTolerable(commissionAmount, Convert.ToDouble(drRow["CommReceived"]), Convert.ToDouble(drRow["CommToleAmou"]), Convert.ToBoolean(drRow["IsPlusTole"]), Convert.ToBoolean(drRow["IsMinuTole"]));
 
                         if (isTolerable)
                         {
-                            sbRecords.Append("UPDATE " + DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXCommReceivable SET CommReceivable=" + SqlNumeric(commissionRate));
+                            sbRecords.Append("UPDATE " + DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXCommReceivable SET CommReceivable=" + SqlNumeric(commissionAmount));
                             sbRecords.Append(" WHERE PremDepoKey=" + drRow["PremDepoKey"] + " AND PoliYear = " + drRow["PoliYear"]);
                         }
                         else
                         {
-                            sbRecords.Append("UPDATE " + DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXCommReceivable SET CommReceivable=" + SqlNumeric(commissionRate) + ",IsReco=0");
+                            sbRecords.Append("UPDATE " + DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXCommReceivable SET CommReceivable=" + SqlNumeric(commissionAmount) + ",IsReco=0");
                             sbRecords.Append(" WHERE PremDepoKey=" + drRow["PremDepoKey"] + " AND PoliYear = " + drRow["PoliYear"]);
                         }
 
@@ -576,18 +574,18 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     foreach (DataRow drRow in dtPolicies.Rows)
                     {
                         calMI = new CalculatorMI(dataLibrary);
-                        newCommAmt = calMI.GetCommissionRate(drRow, drRow["TranType"].ToString(), trans);
-                        commissionRate = Convert.ToDouble(drRow["Premium"]) * (newCommAmt / 100);
-                        isTolerable = IsCommissionTolerable(commissionRate, Convert.ToDouble(drRow["CommReceived"]), Convert.ToDouble(drRow["CommToleAmou"]), Convert.ToBoolean(drRow["IsPlusTole"]), Convert.ToBoolean(drRow["IsMinuTole"]));
+                        newCommRate = calMI.GetCommissionRate(drRow, drRow["TranType"].ToString(), trans);
+                        commissionAmount = Convert.ToDouble(drRow["Premium"]) * (newCommRate / 100);
+                        isTolerable = IsCommissionTolerable(commissionAmount, Convert.ToDouble(drRow["CommReceived"]), Convert.ToDouble(drRow["CommToleAmou"]), Convert.ToBoolean(drRow["IsPlusTole"]), Convert.ToBoolean(drRow["IsMinuTole"]));
 
                         if (isTolerable)
                         {
-                            sbRecords.Append("UPDATE " + DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXCommReceivable SET CommReceivable=" + SqlNumeric(commissionRate));
+                            sbRecords.Append("UPDATE " + DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXCommReceivable SET CommReceivable=" + SqlNumeric(commissionAmount));
                             sbRecords.Append(" WHERE PremDepoKey=" + drRow["PremDepoKey"] + " AND PoliYear = " + drRow["PoliYear"]);
                         }
                         else
                         {
-                            sbRecords.Append("UPDATE " + DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXCommReceivable SET CommReceivable=" + SqlNumeric(commissionRate) + ",IsReco=0");
+                            sbRecords.Append("UPDATE " + DC.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DC.DBSettings.DBObjectOwner + ".UXCommReceivable SET CommReceivable=" + SqlNumeric(commissionAmount) + ",IsReco=0");
                             sbRecords.Append(" WHERE PremDepoKey=" + drRow["PremDepoKey"] + " AND PoliYear = " + drRow["PoliYear"]);
                         }
 

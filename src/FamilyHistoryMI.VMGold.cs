@@ -55,10 +55,10 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         internal DataTable GetMasterKeyData(string orderByColumn)
         {
             DataTable result = null;
-            string query = "";
+            string orderBy = "";
             try {
-                query = orderByColumn.Trim() != "" ? ("'" + orderByColumn.Replace("'", "''") + "'") : "FamiHistID";
-                result = dataLib.GetDataTable("EXECUTE " + Shared.VMGold.DBSettings.CommonDBName(dataLib.DBInUse) + "." + Shared.VMGold.DBSettings.DBObjectOwner + ".spFamiHistGetKeyRows " + query);
+                orderBy = orderByColumn.Trim() != "" ? ("'" + orderByColumn.Replace("'", "''") + "'") : "FamiHistID";
+                result = dataLib.GetDataTable("EXECUTE " + Shared.VMGold.DBSettings.CommonDBName(dataLib.DBInUse) + "." + Shared.VMGold.DBSettings.DBObjectOwner + ".spFamiHistGetKeyRows " + orderBy);
                 return result;
             }
             catch

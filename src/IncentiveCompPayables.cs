@@ -275,12 +275,12 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 trans.Commit();
                 retValue = true;
             }
-            catch (System.Data.SqlClient.SqlException SqlException)
+            catch (System.Data.SqlClient.SqlException)
             {
                 exceptionRaised = true;
                 throw;
             }
-            catch (System.Data.OleDb.OleDbException OleDbException)
+            catch (System.Data.OleDb.OleDbException)
             {
                 exceptionRaised = true;
                 throw;
@@ -342,12 +342,12 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 trans.Commit();
                 retValue = true;
             }
-            catch (System.Data.SqlClient.SqlException SqlException)
+            catch (System.Data.SqlClient.SqlException)
             {
                 exceptionRaised = true;
                 throw;
             }
-            catch (System.Data.OleDb.OleDbException OleDbException)
+            catch (System.Data.OleDb.OleDbException)
             {
                 exceptionRaised = true;
                 throw;
@@ -383,7 +383,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             string qStr = "";
             IDbDataParameter[] participateFundParam = null;
             IDbDataParameter[] rewardParam = null;
-            IDbDataParameter[] subCateParam = null;
             IDbDataParameter[] saleChannelParam = null;
             DataRow[] refineData = null;
             DataRow[] refineData1 = null;
@@ -394,7 +393,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 //create parameter
                 participateFundParam = new IDbDataParameter[3];
                 rewardParam = new IDbDataParameter[5];
-                subCateParam= new IDbDataParameter[2];
                 saleChannelParam = new IDbDataParameter[2];
 
 
@@ -475,10 +473,10 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     refineData1 = saleChannelData.Select("Select = 1");
                     if (refineData1.Length != 0)
                     {
-                        foreach (DataRow subCate in refineData1)
+                        foreach (DataRow saleChannel in refineData1)
                         {
                             saleChannelParam[0].Value = inceCompePayaID;
-                            saleChannelParam[1].Value = Convert.ToInt32(subCate["LookUpID"]);
+                            saleChannelParam[1].Value = Convert.ToInt32(saleChannel["LookUpID"]);
                             qStr = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner
                             + ".spIncentiveCompPayablesDetail3Save ";
                             this.dataLibrary.ExecuteNonQuery(trans, CommandType.StoredProcedure, qStr, saleChannelParam);
@@ -503,7 +501,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 //close references
                 participateFundParam = null;
                 rewardParam = null;
-                subCateParam = null;
                 saleChannelParam = null;
                 refineData = null;
                 saleChannelData = null;

@@ -33,12 +33,12 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         /// <returns>Id's and Names as Data Table</returns>
         internal DataTable GetMasterKeyData(string orderByColumn)
         {
-            DataTable IncentiveCompetitionsMaster = null;
+            DataTable masterKeyTable = null;
             string sortColumn = "";
             try
             {
                 sortColumn = "'" + (orderByColumn.Trim() != "" ? "[" + orderByColumn.Replace("'", "''") + "]" : "") + "'";
-                IncentiveCompetitionsMaster = dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spIncentiveCompetitionsGetKeyRows " + sortColumn);
+                masterKeyTable = dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spIncentiveCompetitionsGetKeyRows " + sortColumn);
             }
             catch (SqlException)
             {
@@ -52,7 +52,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             {
                 throw;
             }
-            return IncentiveCompetitionsMaster;
+            return masterKeyTable;
         }
 
         /// <summary>
@@ -63,17 +63,17 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         internal DataRow GetMasterRow(object incentiveCompetitionsID)
         {
             DataTable incentiveCompetitonsMaster = null;
-            DataRow incentiveCompetitonsMasterrow = null;
+            DataRow incentiveCompetitonsMasterRow = null;
             try
             {
                 incentiveCompetitonsMaster = dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spIncentiveCompetitionsGetRow " + Convert.ToInt32(incentiveCompetitionsID));
                 if (incentiveCompetitonsMaster.Rows.Count >= 1)
                 {
-                    incentiveCompetitonsMasterrow = incentiveCompetitonsMaster.Rows[0];
+                    incentiveCompetitonsMasterRow = incentiveCompetitonsMaster.Rows[0];
                 }
                 else
                 {
-                    incentiveCompetitonsMasterrow = incentiveCompetitonsMaster.NewRow();
+                    incentiveCompetitonsMasterRow = incentiveCompetitonsMaster.NewRow();
                 }
               
             }
@@ -89,7 +89,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             {
                 throw;
             }
-            return incentiveCompetitonsMasterrow;
+            return incentiveCompetitonsMasterRow;
         }
 
         /// <summary>

@@ -27,13 +27,13 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         internal bool DeleteMasterDetail(object keyParams)
         {
             bool status = false;
-            int insrClieID = 0;
+            int mediHistID = 0;
             try
             {
                 if (keyParams != null)
                 {
-                    insrClieID = Convert.ToInt32(keyParams.ToString());
-                    DeleteMedicalHistory(insrClieID);
+                    mediHistID = Convert.ToInt32(keyParams.ToString());
+                    DeleteMedicalHistory(mediHistID);
 
                 }
                 status = true;
@@ -129,52 +129,52 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             return status;
         }
 
-        private void SaveMemberMedicalHistory(DataRow memberNomineeRow, IDbTransaction trans)
+        private void SaveMemberMedicalHistory(DataRow medicalHistRow, IDbTransaction trans)
         {
             try
             {
                 string proc = DBSettings.AppDBName(dataLib.DBInUse) + "." + DBSettings.DBObjectOwner + ".spMediHistSave";
                 IDbDataParameter[] param = new IDbDataParameter[20];
                 param[0] = new SqlParameter("@IdenMark", SqlDbType.VarChar, 80);
-                param[0].Value = memberNomineeRow["IdenMark"];
+                param[0].Value = medicalHistRow["IdenMark"];
                 param[1] = new SqlParameter("@MajoIlln", SqlDbType.VarChar, 80);
-                param[1].Value = memberNomineeRow["MajoIlln"];
+                param[1].Value = medicalHistRow["MajoIlln"];
                 param[2] = new SqlParameter("@Operation", SqlDbType.VarChar, 80);
-                param[2].Value = memberNomineeRow["Operation"];
+                param[2].Value = medicalHistRow["Operation"];
                 param[3] = new SqlParameter("@SpecRepo", SqlDbType.VarChar, 80);
-                param[3].Value = memberNomineeRow["SpecRepo"];
+                param[3].Value = medicalHistRow["SpecRepo"];
                 param[4] = new SqlParameter("@Spectacles", SqlDbType.VarChar, 20);
-                param[4].Value = memberNomineeRow["Spectacles"];
+                param[4].Value = medicalHistRow["Spectacles"];
                 param[5] = new SqlParameter("@Dental", SqlDbType.VarChar, 20);
-                param[5].Value = memberNomineeRow["Dental"];
+                param[5].Value = medicalHistRow["Dental"];
                 param[6] = new SqlParameter("@Height", SqlDbType.VarChar, 6);
-                param[6].Value = memberNomineeRow["Height"];
+                param[6].Value = medicalHistRow["Height"];
                 param[7] = new SqlParameter("@Weight", SqlDbType.VarChar, 6);
-                param[7].Value = memberNomineeRow["Weight"];
+                param[7].Value = medicalHistRow["Weight"];
                 param[8] = new SqlParameter("@Chest", SqlDbType.VarChar, 7);
-                param[8].Value = memberNomineeRow["Chest"];
+                param[8].Value = medicalHistRow["Chest"];
                 param[9] = new SqlParameter("@Abdomen", SqlDbType.VarChar, 3);
-                param[9].Value = memberNomineeRow["Abdomen"];
+                param[9].Value = medicalHistRow["Abdomen"];
                 param[10] = new SqlParameter("@Pulse", SqlDbType.VarChar,3);
-                param[10].Value = memberNomineeRow["Pulse"];
+                param[10].Value = medicalHistRow["Pulse"];
                 param[11] = new SqlParameter("@BlooPres", SqlDbType.VarChar, 7);
-                param[11].Value = memberNomineeRow["BlooPres"];
+                param[11].Value = medicalHistRow["BlooPres"];
                 param[12] = new SqlParameter("@BlooGrou", SqlDbType.VarChar, 3);
-                param[12].Value = memberNomineeRow["BlooGrou"];
+                param[12].Value = medicalHistRow["BlooGrou"];
                 param[13] = new SqlParameter("@MensDate", SqlDbType.SmallDateTime);
-                param[13].Value = memberNomineeRow["MensDate"];
+                param[13].Value = medicalHistRow["MensDate"];
                 param[14] = new SqlParameter("@DeliDate", SqlDbType.SmallDateTime);
-                param[14].Value = memberNomineeRow["DeliDate"];
+                param[14].Value = medicalHistRow["DeliDate"];
                 param[15] = new SqlParameter("@Doctor", SqlDbType.VarChar, 30);
-                param[15].Value = memberNomineeRow["Doctor"];
+                param[15].Value = medicalHistRow["Doctor"];
                 param[16] = new SqlParameter("@ExamDate", SqlDbType.SmallDateTime);
-                param[16].Value = memberNomineeRow["ExamDate"];
+                param[16].Value = medicalHistRow["ExamDate"];
                 param[17] = new SqlParameter("@MembID", SqlDbType.Int);
-                param[17].Value = Convert.ToInt32(memberNomineeRow["MembId"]);
+                param[17].Value = Convert.ToInt32(medicalHistRow["MembId"]);
                 param[18] = new SqlParameter("@MediHistDate", SqlDbType.SmallDateTime);
-                param[18].Value = memberNomineeRow["HistDate"];
+                param[18].Value = medicalHistRow["HistDate"];
                 param[19] = new SqlParameter("@ModiBy", SqlDbType.Int);
-                param[19].Value = memberNomineeRow["ModiBy"];
+                param[19].Value = medicalHistRow["ModiBy"];
               
                 dataLib.ExecuteNonQuery(trans, CommandType.StoredProcedure, proc, param);
             }

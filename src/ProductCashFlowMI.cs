@@ -151,13 +151,13 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 
 
                 // When every detail row is new and the active source is default, remove the user rules first
-                DataTable productcashFlowTable = productCashFlowData.Tables["productCashFlowTable"];
-                DataRow[] deleteTotalRows = productcashFlowTable.Select("RowStatus = " + Convert.ToByte(RowStatus.New));
+                DataTable productCashFlowTable = productCashFlowData.Tables["productCashFlowTable"];
+                DataRow[] newRows = productCashFlowTable.Select("RowStatus = " + Convert.ToByte(RowStatus.New));
 
                 string activeSource;
-                if (deleteTotalRows.Length != 0 && deleteTotalRows.Length == productcashFlowTable.Rows.Count)
+                if (newRows.Length != 0 && newRows.Length == productCashFlowTable.Rows.Count)
                 {
-                    activeSource = Convert.ToString(productcashFlowTable.Rows[0]["Source"]);
+                    activeSource = Convert.ToString(productCashFlowTable.Rows[0]["Source"]);
                     if (activeSource == "D")
                     {
                         dataLibrary.ExecuteNonQuery(trans,CommandType.Text,
@@ -170,7 +170,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
 
                 // Save product cashflow rule detail
-                this.SaveProductCashFlowRuleDetails(ruleID, productcashFlowTable, trans);
+                this.SaveProductCashFlowRuleDetails(ruleID, productCashFlowTable, trans);
 
 
                 trans.Commit();

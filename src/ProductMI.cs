@@ -38,7 +38,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
             try
             {
-                myTable = dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spProductGetKeyRows " + strOrderBy) as DataTable;
+                myTable = dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spProductGetKeyRows " + strOrderBy);
             }
             catch { throw; }
             return myTable;
@@ -52,7 +52,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             try
             {
                 myTable = dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spProductGetRow "
-                    + Convert.ToInt32(prodID)) as DataTable;
+                    + Convert.ToInt32(prodID));
                 myRow = (myTable.Rows.Count >= 1) ? myTable.Rows[0] : myTable.NewRow();
             }
             catch { throw; }
@@ -72,17 +72,17 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             try
             {
                 myTable1 = dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner
-                    + ".spProductPremLimiGet " + Convert.ToInt32(prodID)) as DataTable;
+                    + ".spProductPremLimiGet " + Convert.ToInt32(prodID));
                 myTable2 = dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner
-                    + ".spProductRideMappGet " + Convert.ToInt32(prodID)) as DataTable;
+                    + ".spProductRideMappGet " + Convert.ToInt32(prodID));
                 myTable3 = dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner
-                    + ".spProductFundMappGet " + Convert.ToInt32(prodID)) as DataTable;
+                    + ".spProductFundMappGet " + Convert.ToInt32(prodID));
                 myTable4 = dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner
-                    + ".spProductBroucherGet " + Convert.ToInt32(prodID)) as DataTable;
+                    + ".spProductBroucherGet " + Convert.ToInt32(prodID));
                 myTable5 = dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner
-                    + ".spProductAdditionalInfoGet " + Convert.ToInt32(prodID)) as DataTable;
+                    + ".spProductAdditionalInfoGet " + Convert.ToInt32(prodID));
                 myTable6 = dataLibrary.GetDataTable("EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner
-                    + ".spProductGroupNameMappGet " + Convert.ToInt32(prodID)) as DataTable;
+                    + ".spProductGroupNameMappGet " + Convert.ToInt32(prodID));
 
                 myTable1.TableName = "ModePremium";
                 myTable2.TableName = "Riders";
@@ -371,7 +371,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             try
             {
                 // Dalete Existent Setup'
-                sql = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spProductPremLimiDelete " + Convert.ToInt32(productID);
+                sql = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spProductPremLimiDelete " + productID;
                 dataLibrary.ExecuteNonQuery(trans, CommandType.Text, sql);
 
                 // Add New Setup
@@ -408,7 +408,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             try
             {
                 // Dalete Existent Setup'
-                sql = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spProductRiderMappDelete " + Convert.ToInt32(productID);
+                sql = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spProductRiderMappDelete " + productID;
                 dataLibrary.ExecuteNonQuery(trans, CommandType.Text, sql);
 
                 // Add New Setup
@@ -448,7 +448,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             try
             {
                 // Dalete Existent Setup'
-                sql = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spProductFundMappDelete " + Convert.ToInt32(productID);
+                sql = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spProductFundMappDelete " + productID;
                 dataLibrary.ExecuteNonQuery(trans, CommandType.Text, sql);
 
                 // Add New Setup
@@ -485,7 +485,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             try
             {
                 // Dalete Existent Setup'
-                sql = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spProductGroupNameMappDelete " + Convert.ToInt32(productID);
+                sql = DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spProductGroupNameMappDelete " + productID;
                 dataLibrary.ExecuteNonQuery(trans, CommandType.Text, sql);
 
                 // Add New Setup
