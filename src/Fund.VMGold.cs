@@ -114,8 +114,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         {
             bool isSuccess = false;
             int fundID = 0;
-            string query = "";
-            IDbDataParameter[] parameterList = null;
             IDbTransaction trans = null;
             IDbConnection conn = null;
             
@@ -174,7 +172,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             {
                 if (trans != null)
                     trans.Dispose();
-                parameterList = null;
                 protectedFundData = null;
                 entryLoadData = null;
                 exitLoad = null;
@@ -363,7 +360,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             {
                 query = Shared.VMGold.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + Shared.VMGold.DBSettings.DBObjectOwner + ".spAvailableDateSave";
                 parameterList = new IDbDataParameter[6];
-                dataLibrary.ExecuteNonQuery(trans, System.Data.CommandType.Text, Shared.VMGold.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + Shared.VMGold.DBSettings.DBObjectOwner + ".spAvailableDateDetailDelete " + Convert.ToInt32(fundID));
+                dataLibrary.ExecuteNonQuery(trans, System.Data.CommandType.Text, Shared.VMGold.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + Shared.VMGold.DBSettings.DBObjectOwner + ".spAvailableDateDetailDelete " + fundID);
                 parameterList[0] = new SqlParameter("@avaiDateId", SqlDbType.Int);
                 parameterList[1] = new SqlParameter("@fundID", SqlDbType.Int);
                 parameterList[2] = new SqlParameter("@dateOfMont", SqlDbType.Int);
@@ -409,7 +406,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 query = Shared.VMGold.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + Shared.VMGold.DBSettings.DBObjectOwner + ".spUserProtectedDataSave";
                 parameterList = new IDbDataParameter[2];
                 rows = protectedFundData.Select("Select = " + true.ToString());
-                dataLibrary.ExecuteNonQuery(trans, System.Data.CommandType.Text, Shared.VMGold.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + Shared.VMGold.DBSettings.DBObjectOwner + ".spUserProtectedDataDelete " + Convert.ToInt32(fundID));
+                dataLibrary.ExecuteNonQuery(trans, System.Data.CommandType.Text, Shared.VMGold.DBSettings.AppDBName(dataLibrary.DBInUse) + "." + Shared.VMGold.DBSettings.DBObjectOwner + ".spUserProtectedDataDelete " + fundID);
                 parameterList[0] = new SqlParameter("@tablColuID", SqlDbType.SmallInt);
                 parameterList[1] = new SqlParameter("@uniqRowID", SqlDbType.Int);
                 

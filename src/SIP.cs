@@ -74,21 +74,17 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
 		private int[] CheckDeleteValidation(object SIPID)
 		{
-			System.Text.StringBuilder strQuery=null;
 			Bralerio.Shared.DBParameters sipIDParam=null;
 			Int32 SIPId;
-			Int32	count,fundID,memberID;
+			Int32	fundID,memberID;
 			int AssociationsCount=0;
 			string folioNo="";
 			int[] retVal=null;
 			String sSqlToExec ="";
 			IDbDataParameter[] paramList=null;
-			bool OnError=false;
 			try
 			{
 				retVal=new int[2];
-				strQuery=new System.Text.StringBuilder();
-				sipIDParam=new Bralerio.Shared.DBParameters();
 				paramList=new System.Data.IDbDataParameter[4];
 
 				sipIDParam=(Bralerio.Shared.DBParameters)SIPID;
@@ -125,12 +121,10 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 			}
 			catch(SqlException)
 			{
-				OnError=true;
 				throw;
 			}
 			catch(OleDbException)
 			{
-				OnError=true;
 				throw;
 			}
 			catch
@@ -140,7 +134,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 			finally
 			{
 				paramList=null;
-				strQuery=null;
 				sipIDParam=null;
 			}
 
@@ -388,22 +381,16 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 		private object[]  ValidateSIPPlanDate(System.Data.DataRow SIPRow)
 		{
 			string sSqlToExec="";
-			System.Text.StringBuilder strQuery=null;
-			Bralerio.Shared.DBParameters sipDBParam=null;
 			int ValidationResult=0;
 			DateTime transDate;
 			object[] retVal=null;
-			Bralerio.AppServices.Exception.ErrorCollection errCol=null;
 			
 			IDbDataParameter[] paramList = null;
 
 			try
 			{
-				strQuery=new System.Text.StringBuilder();
-				sipDBParam=new Bralerio.Shared.DBParameters();
 				retVal=new object[2];
 				paramList = new System.Data.IDbDataParameter[6];
-				errCol=new Bralerio.AppServices.Exception.ErrorCollection();
 
 				sSqlToExec=Shared.VMGold.DBSettings.AppDBName(dataLibrary.DBInUse)+ "."+ Shared.VMGold.DBSettings.DBObjectOwner+ ".spValidateSIPPlanDate ";
 						
@@ -460,9 +447,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 			finally
 			{
 				paramList=null;
-				errCol=null;
-				sipDBParam=null;
-				strQuery=null;
 			}
 		}
 
@@ -528,12 +512,12 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 		internal DataTable GetMasterKeyData(string orderByColumn)
 		{
 			DataTable dtbl=null;
-			string strSysFie="";
+			string orderBy="";
 			try
 			{
-				strSysFie=(orderByColumn.Trim()=="")?"''":"'[" + orderByColumn.Replace("'","''") + "]'";
+				orderBy=(orderByColumn.Trim()=="")?"''":"'[" + orderByColumn.Replace("'","''") + "]'";
 				
-				dtbl= dataLibrary.GetDataTable("EXECUTE " + Shared.VMGold.DBSettings.AppDBName(dataLibrary.DBInUse)+ "."+ Shared.VMGold.DBSettings.DBObjectOwner+ ".spSIPGetKeyRow " + strSysFie);
+				dtbl= dataLibrary.GetDataTable("EXECUTE " + Shared.VMGold.DBSettings.AppDBName(dataLibrary.DBInUse)+ "."+ Shared.VMGold.DBSettings.DBObjectOwner+ ".spSIPGetKeyRow " + orderBy);
 			}
 			catch(SqlException)
 			{

@@ -41,7 +41,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 			try
 			{
 				objMDVal=new MasterDetailValidate(dataLibrary);
-				return objMDVal.CheckUniqueValidation(sipRow,(Bralerio.Shared.VMGold.MF.MFDEMasterDetail.SIP));
+				return objMDVal.CheckUniqueValidation(sipRow,Bralerio.Shared.VMGold.MF.MFDEMasterDetail.SIP);
 			}
 			catch
 			{

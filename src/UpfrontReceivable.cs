@@ -79,32 +79,30 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 		internal DataSet GetDetailData(object dbParams)
 		{
             DataSet dsetDetail = null;
-            DBParameters gg = (DBParameters)dbParams;
+            DBParameters dbParameters = (DBParameters)dbParams;
 
             try
             {
-                if (gg.Item("Value").Value.ToString() == "GetStructData") 
+                if (dbParameters.Item("Value").Value.ToString() == "GetStructData") 
                 {
-                    dsetDetail = new DataSet();
-                    dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokerageStrucDetails " + Convert.ToInt32(gg.Item("structID").Value));
+                    dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokerageStrucDetails " + Convert.ToInt32(dbParameters.Item("structID").Value));
                     dsetDetail.Tables[0].TableName = "UMBrokStruMast";
                     dsetDetail.Tables[1].TableName = "UMBrokStruRateMast";
                     dsetDetail.Tables[2].TableName = "UMBrokRateScheMapp";
                     dsetDetail.Tables[3].TableName = "UMBrokStruTranTypeMapp";
                     dsetDetail.Tables[4].TableName = "UMBrokStruARNMapp";
                 }
-                else if (gg.Item("Value").Value.ToString() == "GetBrokStructListView") 
+                else if (dbParameters.Item("Value").Value.ToString() == "GetBrokStructListView") 
                 {
-                    dsetDetail = new DataSet();
                     int currentPage, pageSize, isPaging;
                     string orderBy, whereCondition;
-                    currentPage = Convert.ToInt16(gg.Item("currentPage").Value);
-                    pageSize = Convert.ToInt16(gg.Item("pageSize").Value);
-                    isPaging = Convert.ToInt16(gg.Item("isPaging").Value);
-                    orderBy = Convert.ToString(gg.Item("OrderBy").Value).Replace("'", "''");
-                    if (!String.IsNullOrEmpty(gg.Item("WhereCondition").Value.ToString())) 
+                    currentPage = Convert.ToInt16(dbParameters.Item("currentPage").Value);
+                    pageSize = Convert.ToInt16(dbParameters.Item("pageSize").Value);
+                    isPaging = Convert.ToInt16(dbParameters.Item("isPaging").Value);
+                    orderBy = Convert.ToString(dbParameters.Item("OrderBy").Value).Replace("'", "''");
+                    if (!String.IsNullOrEmpty(dbParameters.Item("WhereCondition").Value.ToString())) 
                     {
-                        whereCondition = Convert.ToString(gg.Item("WhereCondition").Value);
+                        whereCondition = Convert.ToString(dbParameters.Item("WhereCondition").Value);
                     }
                     else 
                     {
@@ -113,169 +111,151 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokStrucListView " + currentPage + "," + pageSize + "," + isPaging + ",'" + orderBy + "',@WhereCondition", new System.Data.SqlClient.SqlParameter("@WhereCondition", whereCondition));
 
                 }
-                else if (gg.Item("Value").Value.ToString() == "GetSubBrokToSendStruct") 
+                else if (dbParameters.Item("Value").Value.ToString() == "GetSubBrokToSendStruct") 
                 {
                     int currentPage, pageSize, isPaging;
                     string orderBy, whereCondition;
 			
-                    currentPage = Convert.ToInt16(gg.Item("currentPage").Value);
-                    pageSize	= Convert.ToInt16(gg.Item("pageSize").Value);
-                    isPaging	= Convert.ToInt16(gg.Item("isPaging").Value);
-                    orderBy		= Convert.ToString(gg.Item("OrderBy").Value).Replace("'", "''");
-                    if (!String.IsNullOrEmpty(gg.Item("WhereCondition").Value.ToString())) 
+                    currentPage = Convert.ToInt16(dbParameters.Item("currentPage").Value);
+                    pageSize	= Convert.ToInt16(dbParameters.Item("pageSize").Value);
+                    isPaging	= Convert.ToInt16(dbParameters.Item("isPaging").Value);
+                    orderBy		= Convert.ToString(dbParameters.Item("OrderBy").Value).Replace("'", "''");
+                    if (!String.IsNullOrEmpty(dbParameters.Item("WhereCondition").Value.ToString())) 
                     {
-                        whereCondition = Convert.ToString(gg.Item("WhereCondition").Value);
+                        whereCondition = Convert.ToString(dbParameters.Item("WhereCondition").Value);
                     }
                     else 
                     {
                         whereCondition = "";
                     }
-                    dsetDetail = new DataSet();
                     dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetSubBrokToSendStruct " + currentPage + "," + pageSize + "," + isPaging + ",'" + orderBy + "',@WhereCondition", new System.Data.SqlClient.SqlParameter("@WhereCondition", whereCondition));
                 }
-                else if (gg.Item("Value").Value.ToString() == "GetSubBrokDeta") 
+                else if (dbParameters.Item("Value").Value.ToString() == "GetSubBrokDeta") 
                 {
                     string whereCondition, PeriFrom;
-                    whereCondition = "";
-                    PeriFrom = "";
 			
-                    PeriFrom = Convert.ToDateTime(gg.Item("PeriFrom").Value).ToString("dd/MMM/yyyy");
-                    if(!String.IsNullOrEmpty(gg.Item("WhereCondition").Value.ToString())) 
+                    PeriFrom = Convert.ToDateTime(dbParameters.Item("PeriFrom").Value).ToString("dd/MMM/yyyy");
+                    if(!String.IsNullOrEmpty(dbParameters.Item("WhereCondition").Value.ToString())) 
                     {
-                        whereCondition = Convert.ToString(gg.Item("WhereCondition").Value);
+                        whereCondition = Convert.ToString(dbParameters.Item("WhereCondition").Value);
                     }
                     else 
                     {
                         whereCondition = "";
                     }
-                    dsetDetail = new DataSet();
-
                     dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetSubBrokDeta @WhereCondition,'" + PeriFrom + "'", new System.Data.SqlClient.SqlParameter("@WhereCondition", whereCondition));
                 }
-                else if (gg.Item("Value").Value.ToString() == "GetStrucDetaForRateCard")
+                else if (dbParameters.Item("Value").Value.ToString() == "GetStrucDetaForRateCard")
                 {
-                    dsetDetail = new DataSet();
-                    dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetStrucDetaForRateCard " + Convert.ToInt32(gg.Item("structID").Value) + "");
+                    dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetStrucDetaForRateCard " + Convert.ToInt32(dbParameters.Item("structID").Value) + "");
                 }
-                else if (gg.Item("Value").Value.ToString() == "GetPayaRate")
+                else if (dbParameters.Item("Value").Value.ToString() == "GetPayaRate")
                 {
 
                     string PeriFrom, PeriTo,RateFor;
                     int AMCID, Category, SaleChanID;
                     int FundOrClassID, FundCate;
-                    PeriFrom = Convert.ToDateTime(gg.Item("PeriFrom").Value).ToString("dd/MMM/yyyy");
-                    PeriTo = Convert.ToDateTime(gg.Item("PeriTo").Value).ToString("dd/MMM/yyyy");
+                    PeriFrom = Convert.ToDateTime(dbParameters.Item("PeriFrom").Value).ToString("dd/MMM/yyyy");
+                    PeriTo = Convert.ToDateTime(dbParameters.Item("PeriTo").Value).ToString("dd/MMM/yyyy");
 
-                    AMCID = Convert.ToInt16(gg.Item("AMCID").Value);
-                    Category = Convert.ToInt16(gg.Item("Category").Value);
-                    FundCate = Convert.ToInt16(gg.Item("FundCate").Value);
-                    SaleChanID = Convert.ToInt32(gg.Item("SaleChanID").Value);
-                    RateFor = Convert.ToString(gg.Item("RateFor").Value).Replace("'", "''");
-                    FundOrClassID = Convert.ToInt16(gg.Item("FundOrClassID").Value);
+                    AMCID = Convert.ToInt16(dbParameters.Item("AMCID").Value);
+                    Category = Convert.ToInt16(dbParameters.Item("Category").Value);
+                    FundCate = Convert.ToInt16(dbParameters.Item("FundCate").Value);
+                    SaleChanID = Convert.ToInt32(dbParameters.Item("SaleChanID").Value);
+                    RateFor = Convert.ToString(dbParameters.Item("RateFor").Value).Replace("'", "''");
+                    FundOrClassID = Convert.ToInt16(dbParameters.Item("FundOrClassID").Value);
 
-                    dsetDetail = new DataSet();
-                    
                     dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetPayaRate " + "'" + PeriFrom + "'" + ",'" + PeriTo + "'," + AMCID + "," + Category + "," + FundCate + "," + SaleChanID + ",'" + RateFor + "'," + FundOrClassID + "");
 
                 }
-                else if (gg.Item("Value").Value.ToString() ==  "ValidateData")
+                else if (dbParameters.Item("Value").Value.ToString() ==  "ValidateData")
                 {
                     string TransFrom, TransTo;
                     int IsFundID, AMCID, StruBy, IsAdditional;
                     string DistID, FundID, TranType;
                     decimal TranAmouFrom, TranAmouTo;
 			
-                    TransFrom = "";
-                    TransTo = "";
-                    TransFrom = Convert.ToDateTime(gg.Item("TransFrom").Value).ToString("dd/MMM/yyyy");
-                    TransTo = Convert.ToDateTime(gg.Item("TransTo").Value).ToString("dd/MMM/yyyy");
-                    AMCID = Convert.ToInt16(gg.Item("AMCID").Value);
-                    DistID = gg.Item("DistID").Value.ToString().Replace("'", "''");
-                    FundID = gg.Item("FundID").Value.ToString().Replace("'", "''");
-                    IsFundID = Convert.ToInt16(gg.Item("IsFundID").Value);
-                    StruBy = Convert.ToInt16(gg.Item("StruBy").Value);
-                    IsAdditional = Convert.ToInt16(gg.Item("IsAdditional").Value);
-                    TranAmouFrom = Convert.ToDecimal(gg.Item("TranAmouFrom").Value);
-                    TranAmouTo = Convert.ToDecimal(gg.Item("TranAmouTo").Value);
-                    TranType = Convert.ToString(gg.Item("TranType").Value);
-
-                    dsetDetail = new DataSet();
+                    TransFrom = Convert.ToDateTime(dbParameters.Item("TransFrom").Value).ToString("dd/MMM/yyyy");
+                    TransTo = Convert.ToDateTime(dbParameters.Item("TransTo").Value).ToString("dd/MMM/yyyy");
+                    AMCID = Convert.ToInt16(dbParameters.Item("AMCID").Value);
+                    DistID = dbParameters.Item("DistID").Value.ToString().Replace("'", "''");
+                    FundID = dbParameters.Item("FundID").Value.ToString().Replace("'", "''");
+                    IsFundID = Convert.ToInt16(dbParameters.Item("IsFundID").Value);
+                    StruBy = Convert.ToInt16(dbParameters.Item("StruBy").Value);
+                    IsAdditional = Convert.ToInt16(dbParameters.Item("IsAdditional").Value);
+                    TranAmouFrom = Convert.ToDecimal(dbParameters.Item("TranAmouFrom").Value);
+                    TranAmouTo = Convert.ToDecimal(dbParameters.Item("TranAmouTo").Value);
+                    TranType = Convert.ToString(dbParameters.Item("TranType").Value);
 
                     dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spValidateBrokerageStruc " + "'" + TransFrom + "'" + ",'" + TransTo + "'," + AMCID + ",'" + DistID + "','" + FundID + "'," + IsFundID + "," + StruBy + "," + IsAdditional + "");
 
                 }
-                else if (gg.Item("Value").Value.ToString() == "GetBrokUpfrontRecoReport") 
+                else if (dbParameters.Item("Value").Value.ToString() == "GetBrokUpfrontRecoReport") 
                 {
                     string TransFrom, TransTo, whereCondition;
                     int currentPage, pageSize;
                     string orderBy;
 			
-                    TransFrom = Convert.ToDateTime(gg.Item("TransFrom").Value).ToString("dd/MMM/yyyy");
-                    TransTo = Convert.ToDateTime(gg.Item("TransTo").Value).ToString("dd/MMM/yyyy");
-                    currentPage = Convert.ToInt16(gg.Item("currentPage").Value);
-                    pageSize = Convert.ToInt16(gg.Item("pageSize").Value);
-                    orderBy = Convert.ToString(gg.Item("OrderBy").Value).Replace("'", "''");
-                    if (!String.IsNullOrEmpty(gg.Item("WhereCondition").Value.ToString())) 
+                    TransFrom = Convert.ToDateTime(dbParameters.Item("TransFrom").Value).ToString("dd/MMM/yyyy");
+                    TransTo = Convert.ToDateTime(dbParameters.Item("TransTo").Value).ToString("dd/MMM/yyyy");
+                    currentPage = Convert.ToInt16(dbParameters.Item("currentPage").Value);
+                    pageSize = Convert.ToInt16(dbParameters.Item("pageSize").Value);
+                    orderBy = Convert.ToString(dbParameters.Item("OrderBy").Value).Replace("'", "''");
+                    if (!String.IsNullOrEmpty(dbParameters.Item("WhereCondition").Value.ToString())) 
                     {
-                        whereCondition = Convert.ToString(gg.Item("WhereCondition").Value);
+                        whereCondition = Convert.ToString(dbParameters.Item("WhereCondition").Value);
                     }
                     else 
                     {
                         whereCondition = "";
                     }
-                    dsetDetail = new DataSet();
                     dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokUpfrontRecoReport  '" + TransFrom + "','" + TransTo + "'," + currentPage + "," + pageSize + ",'" + orderBy + "',@WhereCondition", new System.Data.SqlClient.SqlParameter("@WhereCondition", whereCondition));
                     dsetDetail.Tables[0].TableName = "dtUpfrontOutstandingData";
                     dsetDetail.Tables[1].TableName = "dtRecordCount";
                 }
-                else if (gg.Item("Value").Value.ToString() == "GetBrokTrailRecoReport") 
+                else if (dbParameters.Item("Value").Value.ToString() == "GetBrokTrailRecoReport") 
                 {
                     string TransFrom, TransTo, whereCondition;
                     int currentPage, pageSize;
                     string orderBy;
                     int OnBasis = 0;
 
-                    TransFrom = "";
-                    TransTo = "";
-                    TransFrom = Convert.ToDateTime(gg.Item("TransFrom").Value).ToString("dd/MMM/yyyy");
-                    TransTo = Convert.ToDateTime(gg.Item("TransTo").Value).ToString("dd/MMM/yyyy");
-                    currentPage = Convert.ToInt16(gg.Item("currentPage").Value);
-                    pageSize = Convert.ToInt32(gg.Item("pageSize").Value);
-                    orderBy = Convert.ToString(gg.Item("OrderBy").Value).Replace("'", "''");
-                    if (!String.IsNullOrEmpty(gg.Item("WhereCondition").Value.ToString()))
+                    TransFrom = Convert.ToDateTime(dbParameters.Item("TransFrom").Value).ToString("dd/MMM/yyyy");
+                    TransTo = Convert.ToDateTime(dbParameters.Item("TransTo").Value).ToString("dd/MMM/yyyy");
+                    currentPage = Convert.ToInt16(dbParameters.Item("currentPage").Value);
+                    pageSize = Convert.ToInt32(dbParameters.Item("pageSize").Value);
+                    orderBy = Convert.ToString(dbParameters.Item("OrderBy").Value).Replace("'", "''");
+                    if (!String.IsNullOrEmpty(dbParameters.Item("WhereCondition").Value.ToString()))
                     {
-                        whereCondition = Convert.ToString(gg.Item("WhereCondition").Value);
+                        whereCondition = Convert.ToString(dbParameters.Item("WhereCondition").Value);
                     }
                     else
                     {
                         whereCondition = "";
                     }
 
-                    if(gg.Item("OnBasis") != null)
-                             OnBasis = Convert.ToInt16(gg.Item("OnBasis").Value);
+                    if(dbParameters.Item("OnBasis") != null)
+                             OnBasis = Convert.ToInt16(dbParameters.Item("OnBasis").Value);
 
 
-                    dsetDetail = new DataSet();
                     dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetBrokTrailRecoReport   '" + TransFrom + "','" + TransTo + "'," + currentPage + "," + pageSize + ",'" + orderBy + "',@WhereCondition" + "," + OnBasis + "", new System.Data.SqlClient.SqlParameter("@WhereCondition", whereCondition));
                     dsetDetail.Tables[0].TableName = "dtTrailOutstandingData";
                     dsetDetail.Tables[1].TableName = "dtRecordCount";
                 }
 
-                else if (gg.Item("Value").Value.ToString() == "GetBrokUpfrOutstandingPeriod") 
+                else if (dbParameters.Item("Value").Value.ToString() == "GetBrokUpfrOutstandingPeriod") 
                 {
-                    dsetDetail = new DataSet();
                     dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spBrokUpfrOutstandingPeriod ");
 
                 }
 
-                else if (gg.Item("Value").Value.ToString() == "GetBrokTraiOutstandingPeriod") 
+                else if (dbParameters.Item("Value").Value.ToString() == "GetBrokTraiOutstandingPeriod") 
                 {
                     int OnBasis = 0;
 
-                    if(gg.Item("OnBasis") != null)
-                            OnBasis = Convert.ToInt16(gg.Item("OnBasis").Value);
+                    if(dbParameters.Item("OnBasis") != null)
+                            OnBasis = Convert.ToInt16(dbParameters.Item("OnBasis").Value);
 
-                    dsetDetail = new DataSet();
                     dsetDetail = dataLibrary.ExecuteDataset(CommandType.Text, "EXECUTE " + DBSettings.AppDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spBrokTraiOutstandingPeriod " + OnBasis.ToString() );
 
                 }
@@ -354,10 +334,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 dbParameter[9].Value = BrokerageStructDetails.Tables[0].Rows[0]["ShortRemark"];
                 dbParameter[10].Value = BrokerageStructDetails.Tables[0].Rows[0]["Notes"];
 
-                {
-                    Flag = Convert.ToBoolean(dataLibrary.ExecuteNonQuery(trans, CommandType.StoredProcedure, cmdText, dbParameter));
-                    IntBrokStrucID = Convert.ToInt32(dbParameter[7].Value);
-                }
+                Flag = Convert.ToBoolean(dataLibrary.ExecuteNonQuery(trans, CommandType.StoredProcedure, cmdText, dbParameter));
+                IntBrokStrucID = Convert.ToInt32(dbParameter[7].Value);
 
                 for (int i = 0; i < BrokerageStructDetails.Tables[1].Rows.Count; i++)
                 {
@@ -389,14 +367,9 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                     conn = dataLibrary.GetConnection();
 
-                    {
-                        Flag = Convert.ToBoolean(dataLibrary.ExecuteNonQuery(trans, CommandType.StoredProcedure, cmdText, dbParameter));
+                    Flag = Convert.ToBoolean(dataLibrary.ExecuteNonQuery(trans, CommandType.StoredProcedure, cmdText, dbParameter));
 
-                        IntBrokRateID = Convert.ToInt32(dbParameter[0].Value);
-                    }
-
-                    DataTable dbTableupFund = new DataTable();
-                    dbTableupFund = BrokerageStructDetails.Tables[2];
+                    IntBrokRateID = Convert.ToInt32(dbParameter[0].Value);
 
                     DataRow[] foundUpFund = null;
                     
